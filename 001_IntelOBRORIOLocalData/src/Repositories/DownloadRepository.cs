@@ -1,0 +1,65 @@
+using Intel.OBRORIO.LocalData.Model;
+using System;
+using System.Data.Entity;
+using System.Linq;
+
+namespace Intel.OBRORIO.LocalData.Repositories
+{
+    public interface IDownloadRepository : IRepository<DownloadItem>
+    {
+        DownloadItem Get(long id, string msisdn);
+        IQueryable<DownloadItem> GetByMsisdn(string msisdn);
+    }
+
+    //
+    //Do not need to Commit this just stage changes
+    //commit with downloadServices since the .db3 will be different for each user
+    public class DownloadRepository : baseRepository<DownloadItem>, IDownloadRepository
+    {
+
+        public DownloadRepository()
+            : this(new DatabaseFactory())
+        { }
+
+        public DownloadRepository(IDatabaseFactory databaseFactory)
+            : base(databaseFactory)
+        {
+            
+        }
+
+        /// <summary>
+        /// Find checks tracked entities first, then queries. Returns null if no row matches.
+        /// </summary>
+        public DownloadItem Get(long id, string msisdn)
+        {
+            return _context.DbSet<DownloadItem>().Find(id, msisdn);
+        }
+
+        public IQueryable<DownloadItem> GetByMsisdn(string msisdn)
+        {
+            return _context.DbSet<DownloadItem>().Where(d => d.Msisdn == msisdn);
+        }
+
+        /// <summary>
+        /// Contains on a null column gives no match rather than an error, because the query runs as
+        /// SQL.
+        /// </summary>
+        public IQueryable<DownloadItem> Search(string msisdn, string searchTerm)
+        {
+            return _context.DbSet<DownloadItem>().Where(d => d.Msisdn == msisdn 
+                && (d.Desc.Contains(searchTerm) || d.Title.Contains(searchTerm) || d.Tags.Contains(searchTerm)));
+        }
+
+        /// <summary>
+        /// Get tracks the row it loads. Attaching a different instance with the same key then
+        /// throws, so pass the loaded instance to update an existing row.
+        /// </summary>
+        public override void SaveOrUpdate(DownloadItem entity)
+        {
+            if (Get(entity.Id, entity.Msisdn) != null)
+                _context.Entry(entity).State = EntityState.Modified;
+            else // Insert new entity
+                _context.DbSet<DownloadItem>().Add(entity);
+        }
+    }
+}

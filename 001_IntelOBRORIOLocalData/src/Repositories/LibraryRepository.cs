@@ -1,0 +1,64 @@
+using Intel.OBRORIO.LocalData.Model;
+using System;
+using System.Data.Entity;
+using System.Linq;
+
+namespace Intel.OBRORIO.LocalData.Repositories
+{
+    public interface ILibraryRepository : IRepository<LibraryItem>
+    {
+        LibraryItem Get(long id, string msisdn);
+        IQueryable<LibraryItem> GetByMsisdn(string msisdn);
+    }
+
+    //
+    //Do not need to Commit this just stage changes
+    //commit with downloadServices since the .db3 will be different for each user
+    public class LibraryRepository : baseRepository<LibraryItem>, ILibraryRepository
+    {
+
+        public LibraryRepository()
+            : this(new DatabaseFactory())
+        { }
+
+        public LibraryRepository(IDatabaseFactory databaseFactory)
+            : base(databaseFactory)
+        {
+            
+        }
+
+        /// <summary>
+        /// The query is deferred and runs when enumerated.
+        /// </summary>
+        public IQueryable<LibraryItem> GetByMsisdn(string msisdn)
+        {
+            return _context.DbSet<LibraryItem>().Where(d => d.Msisdn == msisdn);
+        }
+
+        /// <summary>
+        /// Matches on Desc, Title or Tags, but only within the given user's items.
+        /// </summary>
+        public IQueryable<LibraryItem> Search(string msisdn, string searchTerm)
+        {
+            return _context.DbSet<LibraryItem>().Where(d => d.Msisdn == msisdn
+                && (d.Desc.Contains(searchTerm) || d.Title.Contains(searchTerm) || d.Tags.Contains(searchTerm)));
+        }
+
+        /// <summary>
+        /// Get tracks the row it loads. Attaching a different instance with the same key then
+        /// throws.
+        /// </summary>
+        public override void SaveOrUpdate(LibraryItem entity)
+        {
+            if (Get(entity.Id, entity.Msisdn) != null)
+                _context.Entry(entity).State =  EntityState.Modified;
+            else // Insert new entity
+                 _context.DbSet<LibraryItem>().Add(entity);
+        }
+
+        public LibraryItem Get(long id, string msisdn)
+        {
+            return _context.DbSet<LibraryItem>().Find(id, msisdn);
+        }
+    }
+}

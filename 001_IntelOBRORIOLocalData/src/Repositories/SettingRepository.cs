@@ -1,0 +1,45 @@
+using Intel.OBRORIO.LocalData.Model;
+using System.Data.Entity;
+
+namespace Intel.OBRORIO.LocalData.Repositories
+{
+    public interface ISettingRepository :IRepository<Setting> {
+
+        /// <summary>
+        /// The argument is used as the setting Key, despite its name.
+        /// </summary>
+        Setting Get(string msisdn);        
+    }
+
+    public class SettingRepository : baseRepository<Setting>, ISettingRepository
+    {
+        public SettingRepository()
+            : this(new DatabaseFactory())
+        { }
+
+        public SettingRepository(IDatabaseFactory databaseFactory)
+            : base(databaseFactory)
+        {
+
+        }
+        /// <summary>
+        /// Looks up by the Key primary key. Returns null if there is no such key.
+        /// </summary>
+        public Setting Get(string msisdn)
+        {
+            return _context.DbSet<Setting>().Find(msisdn);            
+        }
+
+        /// <summary>
+        /// Inserts when the key is new, otherwise marks the entity Modified. Nothing is written
+        /// until Commit.
+        /// </summary>
+        public override void SaveOrUpdate(Setting entity)
+        {
+            if (Get(entity.Key) != null)
+                _context.Entry(entity).State =  EntityState.Modified;
+            else // Insert new entity
+                _context.DbSet<Setting>().Add(entity);
+        }
+    }
+}
