@@ -12,7 +12,7 @@ namespace Intel.OBRORIO.DAL
         /// Every endpoint string below is built from these statics when an instance is created, so
         /// changing them afterwards affects only instances created later.
         /// </summary>
-        private static string BASE_URL = "https://api.paystore.example";
+        private static string BASE_URL = Environment.GetEnvironmentVariable("OBRORIO_API_URL") ?? "https://api.paystore.example";
         private static string API_VERSION = "/v1";
         /// <summary>
         /// PAYAPP_URL is read after BASE_URL because static initializers run in textual order;
