@@ -204,7 +204,8 @@ namespace Intel.OBRORIO.LocalData
 
             }
 
-            return connectionString;
+            // With no key the Password clause is left out, so the file is opened unencrypted.
+            return string.IsNullOrEmpty(dbPwd) ? connectionString.Substring(0, connectionString.IndexOf("Password")) : connectionString;
         }
 
         /// <summary>

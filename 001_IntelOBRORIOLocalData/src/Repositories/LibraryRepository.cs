@@ -5,12 +5,6 @@ using System.Linq;
 
 namespace Intel.OBRORIO.LocalData.Repositories
 {
-    public interface ILibraryRepository : IRepository<LibraryItem>
-    {
-        LibraryItem Get(long id, string msisdn);
-        IQueryable<LibraryItem> GetByMsisdn(string msisdn);
-    }
-
     //
     //Do not need to Commit this just stage changes
     //commit with downloadServices since the .db3 will be different for each user

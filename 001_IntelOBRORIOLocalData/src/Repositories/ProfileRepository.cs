@@ -4,12 +4,6 @@ using Intel.OBRORIO.LocalData.Model;
 
 namespace Intel.OBRORIO.LocalData.Repositories
 {
-    public interface IProfileRepository: IRepository<Profile>
-    {
-        Profile Get(string msisdn);
-        Profile GetCurrent();
-    }
-
     public class ProfileRepository : baseRepository<Profile>, IProfileRepository
     {
         public ProfileRepository()

@@ -3,14 +3,6 @@ using System.Data.Entity;
 
 namespace Intel.OBRORIO.LocalData.Repositories
 {
-    public interface ISettingRepository :IRepository<Setting> {
-
-        /// <summary>
-        /// The argument is used as the setting Key, despite its name.
-        /// </summary>
-        Setting Get(string msisdn);        
-    }
-
     public class SettingRepository : baseRepository<Setting>, ISettingRepository
     {
         public SettingRepository()

@@ -8,14 +8,6 @@ using System.Runtime.Serialization;
 using System.IO;
 namespace Intel.OBRORIO.LocalData.Repositories
 {
-    public interface  IRepository<T>  where T: baseEntity
-    {
-        IQueryable <T> GetAll();
-
-        void SaveOrUpdate(T entity);
-        void Delete(T entity);
-    }
-
     /// <summary>
     /// Holds the context from the factory. Dispose disposes that context, which may be shared with
     /// other repositories built on the same factory.
