@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Intel.OBRORIO.DAL;
-using Intel.OBRORIO.Infrastructure.Helpers;
 using Intel.OBRORIO.DAL.DTO;
 using System.Text.RegularExpressions;
 using Intel.OBRORIO.Infrastructure;
@@ -11,9 +10,10 @@ using Intel.OBRORIO.Infrastructure.Services;
 using Intel.OBRORIO.LocalData.Repositories;
 using Intel.OBRORIO.LocalData.Model;
 using Intel.OBRORIO.DTO;
-using Intel.OBRORIO.Infrastructure.Security;
 using Microsoft.Practices.Prism.Logging;
 using AutoMapper;
+using Category = Microsoft.Practices.Prism.Logging.Category;
+using Profile = Intel.OBRORIO.LocalData.Model.Profile;
 
 namespace Intel.OBRORIO.Services
 {

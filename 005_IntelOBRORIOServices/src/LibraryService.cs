@@ -12,6 +12,7 @@ using Intel.OBRORIO.LocalData.Model;
 using Intel.OBRORIO.LocalData.Repositories;
 using AutoMapper;
 using Microsoft.Practices.Prism.Logging;
+using Category = Microsoft.Practices.Prism.Logging.Category;
 
 namespace Intel.OBRORIO.Services
 {

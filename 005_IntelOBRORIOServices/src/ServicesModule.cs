@@ -8,7 +8,9 @@ using Intel.OBRORIO.LocalData.Model;
 using Intel.OBRORIO.LocalData.Repositories;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
+using Profile = Intel.OBRORIO.LocalData.Model.Profile;
 
 namespace Intel.OBRORIO.Services
 {
@@ -43,15 +45,18 @@ namespace Intel.OBRORIO.Services
             Container.RegisterType<Infrastructure.Services.ILibraryService, LibraryService>();
             Container.RegisterType<Infrastructure.Services.ISettingsService, SettingsService>();
 
-            Mapper.CreateMap<LibraryItem, ItemDto>();
-            Mapper.CreateMap<DownloadItem, ItemDto>();
+            Mapper.Initialize(cfg =>
+            {
+            cfg.CreateMap<LibraryItem, ItemDto>();
+            cfg.CreateMap<DownloadItem, ItemDto>();
             // A download item built from a library item always gets the button label "VIEW" and
             // File set to true, whatever the source holds.
-            Mapper.CreateMap<LibraryItem, DownloadItem>()
-                .ForMember(d => d.BtnName, opt => opt.UseValue("VIEW"))
-                .ForMember(d => d.File, opt => opt.UseValue(true));
-            Mapper.CreateMap<Profile, ProfileDto>()
+            cfg.CreateMap<LibraryItem, DownloadItem>()
+                .ForMember(d => d.BtnName, opt => opt.MapFrom(s => "VIEW"))
+                .ForMember(d => d.File, opt => opt.MapFrom(s => true));
+            cfg.CreateMap<Profile, ProfileDto>()
                 .ForMember(d => d.MobileNumber, opt => opt.MapFrom(s => s.Msisdn));
+            });
 
             // Published last, so listeners only hear of the module once its registrations and maps
             // exist.
