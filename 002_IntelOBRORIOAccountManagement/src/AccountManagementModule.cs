@@ -5,7 +5,7 @@ using Intel.OBRORIO.Infrastructure;
 using Intel.OBRORIO.Infrastructure.Services;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Intel.OBRORIO.AccountManagement
 {

@@ -1,7 +1,7 @@
 using Intel.OBRORIO.Infrastructure;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Intel.OBRORIO.TitleBar
 {

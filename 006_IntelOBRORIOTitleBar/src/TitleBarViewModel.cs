@@ -410,7 +410,7 @@ namespace Intel.OBRORIO.TitleBar
         private void LaunchStore()
         {
             // Opens the store URL with the shell's default handler, outside the application.
-            Process.Start(ApplicationGlobals.WebStoreUrl);
+            Process.Start(new ProcessStartInfo(ApplicationGlobals.WebStoreUrl) { UseShellExecute = true });
         }
 
         /// <summary>

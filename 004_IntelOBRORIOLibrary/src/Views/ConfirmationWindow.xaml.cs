@@ -16,5 +16,17 @@ namespace Intel.OBRORIO.Library.Views
             InitializeComponent();
             DataContext = confirmation;
         }
+
+        private void Yes_Click(object sender, RoutedEventArgs e)
+        {
+            ((Confirmation)DataContext).Confirmed = true;
+            Close();
+        }
+
+        private void No_Click(object sender, RoutedEventArgs e)
+        {
+            ((Confirmation)DataContext).Confirmed = false;
+            Close();
+        }
     }
 }

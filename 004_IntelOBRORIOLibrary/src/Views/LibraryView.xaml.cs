@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Intel.OBRORIO.Infrastructure;
 using Intel.OBRORIO.Library.ViewModels;
+using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 
 namespace Intel.OBRORIO.Library.Views
 {
@@ -21,6 +22,12 @@ namespace Intel.OBRORIO.Library.Views
         {
             InitializeComponent();
             ViewModel = viewModel;
+            // Shows the confirmation the view model asks for, then hands the answer back.
+            viewModel.ConfirmationInteractionRequest.Raised += (s, e) =>
+            {
+                new ConfirmationWindow((Confirmation)e.Context) { Owner = Window.GetWindow(this) }.ShowDialog();
+                e.Callback();
+            };
         }
 
         #endregion

@@ -1,0 +1,8 @@
+using Intel.OBRORIO.Infrastructure;
+
+namespace Intel.OBRORIO.TitleBar
+{
+    public interface ITitleBarViewModel : IViewModel
+    {
+    }
+}
