@@ -193,9 +193,10 @@ namespace Intel.OBRORIO.Library.ViewModels
                             service.DecrementPendingWrites();
                             return;
                         }
+                        var folder = ApplicationGlobals.GetContentFolder();
                         var relativePath = "thumbnails/" + id + Path.GetExtension(new Uri(url).AbsolutePath);
-                        Directory.CreateDirectory(Path.Combine(ApplicationGlobals.GetContentFolder(), "thumbnails"));
-                        File.WriteAllBytes(Path.Combine(ApplicationGlobals.GetContentFolder(), relativePath), t.Result);
+                        Directory.CreateDirectory(Path.Combine(folder, "thumbnails"));
+                        File.WriteAllBytes(Path.Combine(folder, relativePath), t.Result);
                         service.StoreCachedImage(id, relativePath);
                         LocalPath = relativePath;
                     }, TaskScheduler.FromCurrentSynchronizationContext());
