@@ -8,8 +8,7 @@ using Unity;
 namespace Intel.OBRORIO.Library
 {
     /// <summary>
-    /// Prism module of the user's library: the library view for navigation, its view model, and
-    /// the content views with their view model.
+    /// Prism module of the user's library: the library view for navigation and its view model.
     /// </summary>
     public class LibraryModule : ModuleBase
     {
@@ -26,10 +25,6 @@ namespace Intel.OBRORIO.Library
         {
             Container.RegisterTypeForNavigation<LibraryView>();
             Container.RegisterType<ILibraryViewModel, LibraryViewModel>();
-            Container.RegisterType<IContentViewModel, ContentViewModel>();
-            Container.RegisterType<PDFContentView>();
-            Container.RegisterType<MediaView>();
-            Container.RegisterType<WPFWebContentView>();
         }
     }
 }

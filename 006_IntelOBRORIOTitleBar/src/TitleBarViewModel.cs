@@ -68,13 +68,14 @@ namespace Intel.OBRORIO.TitleBar
             set
             {
                 // Each command that depends on LoggedIn must be re-queried here, or bound buttons
-                // keep a stale enabled state. LogOutCommand is not notified, and it is created
-                // after LoggedIn is first assigned in the constructor.
+                // keep a stale enabled state. LogOutCommand is created after LoggedIn is first
+                // assigned in the constructor, so it is re-queried once it exists.
                 SetProperty(ref _loggedIn, value);
                 LibraryCommand.RaiseCanExecuteChanged();
                 SyncLibraryCommand.RaiseCanExecuteChanged();
                 SearchLibraryCommand.RaiseCanExecuteChanged();
                 AccountSettingsCommand.RaiseCanExecuteChanged();
+                if (LogOutCommand != null) LogOutCommand.RaiseCanExecuteChanged();
             }
         }
 

@@ -47,7 +47,10 @@ namespace Intel.OBRORIO.Client
             ApplicationCommands.NavigateCommand.Execute(FirstScreen(container.Resolve<ISettingsService>()));
         }
 
-        /// <summary>The EULA until it is accepted; then the library of a logged-in user, else the login (online only).</summary>
+        /// <summary>
+        /// The EULA until it is accepted; then the library of a logged-in user; else, at end of life,
+        /// the choice among the local profiles; else the login (online only).
+        /// </summary>
         private static string FirstScreen(ISettingsService settings)
         {
             if (!settings.IsEulaAccepted())
@@ -57,6 +60,10 @@ namespace Intel.OBRORIO.Client
             if (settings.IsLoggedIn())
             {
                 return "Intel.OBRORIO.Library.Views.LibraryView";
+            }
+            if (settings.IsEOL())
+            {
+                return "Intel.OBRORIO.AccountManagement.Views.SwitchUserView";
             }
             return InternetAvailability.IsInternetAvailable()
                 ? "Intel.OBRORIO.AccountManagement.Views.LoginView"

@@ -38,10 +38,6 @@ namespace Microsoft.Practices.Prism.Commands
             : base(o => execute(), canExecute == null ? null : o => canExecute())
         {
         }
-
-        public bool CanExecute() => CanExecute(null);
-
-        public void Execute() => Execute(null);
     }
 
     /// <summary>

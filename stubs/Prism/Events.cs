@@ -11,19 +11,19 @@ namespace Microsoft.Practices.Prism.Events
     }
 
     /// <summary>
-    /// An event with a payload. As in Prism, a subscriber that is an object's method is held weakly
-    /// unless keepSubscriberReferenceAlive is set, so a discarded view model stops receiving it.
+    /// An event with a payload. As in Prism, a subscriber that is an object's method is held weakly,
+    /// so a discarded view model stops receiving it.
     /// </summary>
     public class CompositePresentationEvent<TPayload> : EventBase
     {
         private readonly List<(WeakReference Target, MethodInfo Method, Action<TPayload> Strong)> _subscribers =
             new List<(WeakReference, MethodInfo, Action<TPayload>)>();
 
-        public void Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive = false)
+        public void Subscribe(Action<TPayload> action)
         {
             lock (_subscribers)
             {
-                _subscribers.Add(keepSubscriberReferenceAlive || action.Target == null
+                _subscribers.Add(action.Target == null
                     ? (null, null, action)
                     : (new WeakReference(action.Target), action.Method, null));
             }

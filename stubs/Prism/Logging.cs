@@ -14,14 +14,10 @@ namespace Microsoft.Practices.Prism.Logging
         void Log(string message, Category category, Priority priority);
     }
 
-    /// <summary>Writes each entry as one line to a text writer, the console by default.</summary>
+    /// <summary>Writes each entry as one line to a text writer.</summary>
     public class TextLogger : ILoggerFacade
     {
         private readonly TextWriter _writer;
-
-        public TextLogger() : this(Console.Out)
-        {
-        }
 
         public TextLogger(TextWriter writer)
         {

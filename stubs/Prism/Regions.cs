@@ -3,7 +3,6 @@
 // raises PropertyChanged when the active view changes, so a shell can bind a content host to it
 // with no WPF type here.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -12,7 +11,7 @@ using Unity;
 namespace Microsoft.Practices.Prism
 {
     /// <summary>Name/value pairs of a navigation target, written as "?a=b&amp;c=d".</summary>
-    public class UriQuery : IEnumerable<KeyValuePair<string, string>>
+    public class UriQuery
     {
         private readonly List<KeyValuePair<string, string>> _entries = new List<KeyValuePair<string, string>>();
 
@@ -37,10 +36,6 @@ namespace Microsoft.Practices.Prism
 
         public override string ToString() => _entries.Count == 0 ? string.Empty
             : "?" + string.Join("&", _entries.Select(e => Uri.EscapeDataString(e.Key) + "=" + Uri.EscapeDataString(e.Value)));
-
-        public IEnumerator<KeyValuePair<string, string>> GetEnumerator() => _entries.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
 
@@ -48,14 +43,10 @@ namespace Microsoft.Practices.Prism.Regions
 {
     public class NavigationContext
     {
-        public NavigationContext(string target, UriQuery parameters)
+        public NavigationContext(UriQuery parameters)
         {
-            Target = target;
             Parameters = parameters;
         }
-
-        /// <summary>The full type name of the view navigated to.</summary>
-        public string Target { get; private set; }
 
         public UriQuery Parameters { get; private set; }
     }
@@ -120,16 +111,17 @@ namespace Microsoft.Practices.Prism.Regions
         }
 
         /// <summary>
-        /// Navigates to "Full.Type.Name?a=b": a view of that type already in the region is reused
-        /// when its view model (or the view) accepts the context as a navigation target; otherwise
-        /// a new one is resolved from the container under that name. The view left is told first,
-        /// the view reached after it is active.
+        /// Navigates to "Full.Type.Name?a=b". As in Prism, the view left is told first; then a view
+        /// of that type already in the region is reused when its view model (or the view) accepts
+        /// the context as a navigation target, otherwise a new one is resolved from the container
+        /// under that name. The view reached is told after it is active.
         /// </summary>
         public void RequestNavigate(string target)
         {
             var q = target.IndexOf('?');
             var name = q < 0 ? target : target.Substring(0, q);
-            var context = new NavigationContext(name, new UriQuery(q < 0 ? null : target.Substring(q)));
+            var context = new NavigationContext(new UriQuery(q < 0 ? null : target.Substring(q)));
+            NavigationAware(_activeView)?.OnNavigatedFrom(context);
             var view = Views.FirstOrDefault(v => v.GetType().FullName == name
                                                  && (NavigationAware(v)?.IsNavigationTarget(context) ?? true));
             if (view == null)
@@ -138,7 +130,6 @@ namespace Microsoft.Practices.Prism.Regions
                     throw new InvalidOperationException("No view is registered for navigation as " + name);
                 view = _container.Resolve<object>(name);
             }
-            NavigationAware(_activeView)?.OnNavigatedFrom(context);
             Activate(view);
             NavigationAware(view)?.OnNavigatedTo(context);
         }

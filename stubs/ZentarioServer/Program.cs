@@ -211,7 +211,11 @@ app.MapGet("/v1/api/rmcs/transaction/count", async (HttpRequest r) =>
 app.MapGet("/rndvu/logaction", async (HttpRequest r) =>
 {
     var p = await Read(r);
-    lock (gate) actions.Add($"{Digits(p("msisdn"))} {p("itemId")} {p("action")}");
+    lock (gate)
+    {
+        if (!users.ContainsKey(Digits(p("msisdn")))) return Failed();
+        actions.Add($"{Digits(p("msisdn"))} {p("itemId")} {p("action")}");
+    }
     return Json(new { });
 });
 

@@ -48,7 +48,7 @@ namespace OBRORIO.Tests
             var profiles = _host.Container.Resolve<IProfileRepository>();
             Assert.Equal("233201112222", profiles.GetCurrent().Msisdn);
             Assert.Equal(66L, profiles.GetCurrent().StoreId);
-            Assert.Equal(1L, _host.Query("SELECT COUNT(*) FROM Profile WHERE LoggedIn = 1"));
+            Assert.Equal(1L, _host.Query("SELECT COUNT(*) FROM Profile WHERE LoggedIn = @p0", true));
         }
 
         [Fact]

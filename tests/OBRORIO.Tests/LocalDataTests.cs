@@ -128,7 +128,12 @@ namespace OBRORIO.Tests
 
             using var conn = new SQLiteConnection(_factory.Get().ConnectionString());
             conn.Open();
-            long Count(string table) => (long)new SQLiteCommand($"SELECT COUNT(*) FROM {table} WHERE Msisdn = '111'", conn).ExecuteScalar();
+            long Count(string table)
+            {
+                var command = new SQLiteCommand($"SELECT COUNT(*) FROM {table} WHERE Msisdn = @msisdn", conn);
+                command.Parameters.AddWithValue("@msisdn", "111");
+                return (long)command.ExecuteScalar();
+            }
             Assert.Equal(0, Count("Library"));
             Assert.Equal(0, Count("Download"));
             Assert.Equal(1L, (long)new SQLiteCommand("SELECT COUNT(*) FROM Library", conn).ExecuteScalar());

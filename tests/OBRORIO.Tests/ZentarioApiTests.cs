@@ -149,9 +149,10 @@ namespace OBRORIO.Tests
         }
 
         [Fact]
-        public void LogActionIsAccepted()
+        public void LogActionIsAcceptedForAKnownUserOnly()
         {
             Assert.NotNull(_api.LogAction(new LogActionRequest { msisdn = Ama, itemId = "101", storeId = 66, action = "open" }));
+            Assert.Throws<ApplicationException>(() => _api.LogAction(new LogActionRequest { msisdn = "233200000000", itemId = "101", storeId = 66, action = "open" }));
         }
 
         [Fact]

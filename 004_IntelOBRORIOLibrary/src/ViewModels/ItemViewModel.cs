@@ -48,11 +48,9 @@ namespace Intel.OBRORIO.Library.ViewModels
         public string Desc { get { return _item.Desc; } }
         public string Genre { get { return _item.Genre; } }
         public string Size { get { return _item.Size; } }
-        public string Mime { get { return _item.Mime; } }
         public string Price { get { return string.Format("{0} {1:0.00}", _item.Currency, _item.Price); } }
         public string Ages { get { return string.Format("{0}-{1}", _item.Minage, _item.Maxage); } }
         public string BtnName { get { return _item.BtnName; } }
-        public bool IsDownloaded { get { return _item.File; } }
 
         public ItemImage Image { get; private set; }
 
@@ -65,11 +63,22 @@ namespace Intel.OBRORIO.Library.ViewModels
         /// <summary>
         /// Refused past the download limit; a file already on this computer (this or another
         /// user's download) is reused; otherwise it is fetched and written to the content folder
-        /// as "item id/file name".
+        /// as "item id/file name". The limit cannot be checked offline: that download fails.
         /// </summary>
         private void Download()
         {
-            if (!_service.CanDownload(Id))
+            bool allowed;
+            try
+            {
+                allowed = _service.CanDownload(Id);
+            }
+            catch (Exception ex)
+            {
+                _logger.Log("Download of item " + Id + " failed: " + ex.Message, Category.Exception, Priority.Medium);
+                MessageBox.Show("The download failed.");
+                return;
+            }
+            if (!allowed)
             {
                 MessageBox.Show("The download limit for this item has been reached.");
                 return;
@@ -115,7 +124,6 @@ namespace Intel.OBRORIO.Library.ViewModels
             _item.File = true;
             _item.Url = download != null ? download.Url : relativePath;
             _item.BtnName = download != null ? download.BtnName : _item.BtnName;
-            OnPropertyChanged(nameof(IsDownloaded));
             OnPropertyChanged(nameof(BtnName));
             DownloadCommand.RaiseCanExecuteChanged();
             OpenCommand.RaiseCanExecuteChanged();
