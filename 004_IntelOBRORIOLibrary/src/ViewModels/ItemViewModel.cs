@@ -74,8 +74,7 @@ namespace Intel.OBRORIO.Library.ViewModels
             }
             catch (Exception ex)
             {
-                _logger.Log("Download of item " + Id + " failed: " + ex.Message, Category.Exception, Priority.Medium);
-                MessageBox.Show("The download failed.");
+                DownloadFailed(ex);
                 return;
             }
             if (!allowed)
@@ -108,14 +107,19 @@ namespace Intel.OBRORIO.Library.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    _logger.Log("Download of item " + Id + " failed: " + ex.Message, Category.Exception, Priority.Medium);
-                    MessageBox.Show("The download failed.");
+                    DownloadFailed(ex);
                 }
                 finally
                 {
                     _eventAggregator.GetEvent<DownloadingEvent>().Publish(false);
                 }
             }, _item.Url);
+        }
+
+        private void DownloadFailed(Exception ex)
+        {
+            _logger.Log("Download of item " + Id + " failed: " + ex.Message, Category.Exception, Priority.Medium);
+            MessageBox.Show("The download failed.");
         }
 
         private void Downloaded(string relativePath, string name)
