@@ -125,7 +125,7 @@ namespace Intel.OBRORIO.AccountManagement.ViewModels
             if (profile != null)
             {
                 // If no one is logged in, _currentUser stays null and any selection is allowed.
-                _currentUser=SwitchToMobileNumber = profile.MobileNumber;
+                SwitchToMobileNumber = _currentUser = profile.MobileNumber;
             }
         }
 
