@@ -214,12 +214,13 @@ namespace Intel.OBRORIO.Services
                         profile.Fullname = user.fullname;
                         profile.Email = user.email;
                         // The server may issue a new session token, which is stored on the
-                        // profile. ApplicationGlobals keeps the old token until the next login or
-                        // switch.
+                        // profile and in ApplicationGlobals, so later API calls use it.
                         profile.SessionToken = user.sessionToken;
 
                         _profileRepository.SaveOrUpdate(profile);
                         _profileRepository.Commit();
+                        ApplicationGlobals.SessionToken = user.sessionToken;
+                        ApplicationGlobals.Save();
                     }
                 }
                 catch
@@ -240,7 +241,7 @@ namespace Intel.OBRORIO.Services
             bw.DoWork += (o, e) => { e.Result = ChangePassword(changePasswordDto); };
             bw.RunWorkerCompleted += (o, e) =>
             {
-                callback(this, (bool)e.Result);
+                callback(this, e.Error == null && (bool)e.Result);
             };
             bw.RunWorkerAsync();
         }
@@ -259,8 +260,8 @@ namespace Intel.OBRORIO.Services
             var changePasswordResponse = _api.ChangePassword(changePasswordRequest);
 
             // Only "000" counts as success; any other code is logged and reported as false. An
-            // exception from the API call escapes into the worker and surfaces on e.Result in the
-            // completion handler.
+            // exception from the API call ends the worker, and the completion handler reports it
+            // as false.
             if (changePasswordResponse.status_code == VALID_STATUS_CODE)
             {
                 isValid = true;
@@ -280,7 +281,7 @@ namespace Intel.OBRORIO.Services
             bw.DoWork += (o, e) => { e.Result = UpdateAccountDetails(profileDto); };
             bw.RunWorkerCompleted += (o, e) =>
             {
-                callback(this, (ProfileDto)e.Result);
+                callback(this, e.Error == null ? (ProfileDto)e.Result : new ProfileDto());
             };
             bw.RunWorkerAsync();
         }

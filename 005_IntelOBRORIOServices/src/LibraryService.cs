@@ -67,25 +67,27 @@ namespace Intel.OBRORIO.Services
             };
             worker.RunWorkerCompleted += delegate(object o, RunWorkerCompletedEventArgs ea)
             {
-                // Reading Result rethrows any exception raised in DoWork, so a failed fetch
-                // surfaces here rather than as a null list.
-                callback(this, new ServiceResult<IList<ItemDto>>((IList<ItemDto>) ea.Result));
+                // Result is read only when DoWork succeeded (reading it would rethrow), so a
+                // failed fetch reaches the callback as a null list.
+                callback(this, new ServiceResult<IList<ItemDto>>(ea.Error == null ? (IList<ItemDto>) ea.Result : null));
             };
             worker.RunWorkerAsync();
         }
 
         /// <summary>
-        /// Downloads an item asnychronously supplying live progress via the progressCallback
+        /// Downloads an item asnychronously; the progressCallback gets 100 once the item has been
+        /// fetched, as the API call reports no partial progress
         /// </summary>
         /// <param name="callback">callback to be fired on completion</param>
         /// <param name="itemUrl">url of the item</param>
         /// <param name="progressCallback">callback to be fired to update progress</param>
         public void DownloadItemAsync(EventHandler<ServiceResult<byte[]>> callback, string itemUrl, EventHandler<int> progressCallback = null)
         {
-            BackgroundWorker worker = new BackgroundWorker();
+            BackgroundWorker worker = new BackgroundWorker {WorkerReportsProgress = true};
             worker.DoWork += delegate(object o, DoWorkEventArgs ea)
                 {
                     ea.Result = _api.DownloadItem(itemUrl);
+                    worker.ReportProgress(100);
                 };
             if (progressCallback != null)
             {
@@ -322,7 +324,7 @@ namespace Intel.OBRORIO.Services
                 var existing = _libraryRepository.Get(item.Id, msisdn);
                 if (null == existing)
                 {
-                    return;
+                    continue;
                 }
                 existing.Thumbnail = item.Thumbnail;
                 _libraryRepository.SaveOrUpdate(existing);
@@ -424,10 +426,17 @@ namespace Intel.OBRORIO.Services
                 localItem.Owner = item.owner;
                 localItem.Size = item.file_size;
                 // age_range is expected as "min-max", for example "3-12", which gives Minage 3 and
-                // Maxage 12. Any other shape makes Split or long.Parse throw.
+                // Maxage 12. A missing bound, as in "" or "3-", leaves the stored value untouched.
                 var ageRange = item.age_range.Split("-".ToCharArray());
-                localItem.Minage = long.Parse(ageRange[0]);
-                localItem.Maxage = long.Parse(ageRange[1]);
+                long age;
+                if (long.TryParse(ageRange[0], out age))
+                {
+                    localItem.Minage = age;
+                }
+                if (ageRange.Length > 1 && long.TryParse(ageRange[1], out age))
+                {
+                    localItem.Maxage = age;
+                }
                 localItem.BtnName = "DOWNLOAD";
                 localItem.Download = true;
                 localItem.Mime = item.item_mime_type;

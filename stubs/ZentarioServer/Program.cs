@@ -82,6 +82,9 @@ app.MapGet("/rendezvous.Api/getCurrentUser", async (HttpRequest r) =>
         if (!sessions.TryGetValue(token, out var msisdn) || msisdn != Digits(p("msisdn")))
             return Json(new { response = "false" });
         var u = users[msisdn];
+        // Each refresh renews the session under a new token; the old one stays valid.
+        token = Guid.NewGuid().ToString("N");
+        sessions[token] = msisdn;
         return Json(new { msisdn, sessionToken = token, email = (string)u["email"], avatarUrl = FileUrl(r, "avatar.png"),
             mobileNetwork = (string)u["mobileNetwork"], fullname = (string)u["name"], response = "true" });
     }
@@ -158,7 +161,7 @@ app.MapGet("/rendezvous.rendezvous/search", async (HttpRequest r) =>
     lock (gate)
         return Json(Store(p("storeId"))
             .Where(i => $"{i["name"]} {i["description"]} {i["tags"]}".ToLowerInvariant().Contains(q))
-            .Where(i => minage == null || int.Parse(((string)i["ageRange"]).Split('-')[1]) >= minage)
+            .Where(i => minage == null || !int.TryParse(((string)i["ageRange"]).Split('-')[1], out var max) || max >= minage)
             .Where(i => maxage == null || int.Parse(((string)i["ageRange"]).Split('-')[0]) <= maxage)
             .Select((i, n) => Feed(i, Digits(p("msisdn")), n + 1)).Take(Int(p("max"), 50)).ToList());
 });

@@ -73,8 +73,12 @@ namespace OBRORIO.Tests
         public void GetLoggedInUserIsRefreshedOnlineAndCachedOffline()
         {
             _host.Login(NewUser("233209990020", "Old Name"), "pw-233209990020");
+            var loginToken = ApplicationGlobals.SessionToken;
             new ZentarioAPI().UpdateUserProfile(new UpdateUserRequest { msisdn = "233209990020", fullName = "New Name" });
             Assert.Equal("New Name", _host.Account.GetLoggedInUser().FullName);
+            var renewed = _host.Container.Resolve<IProfileRepository>().Get("233209990020").SessionToken;
+            Assert.NotEqual(loginToken, renewed);
+            Assert.Equal(renewed, ApplicationGlobals.SessionToken);
             _server.Stop();
             try
             {
@@ -95,6 +99,15 @@ namespace OBRORIO.Tests
             Assert.False(Change("wrong"));
             Assert.True(Change("pw-233209990021"));
             Assert.Null(_host.Login("(233209990021)", "changed").Message);
+            _server.Stop();
+            try
+            {
+                Assert.False(Change("changed"));
+            }
+            finally
+            {
+                _server.Start();
+            }
         }
 
         [Fact]
@@ -108,6 +121,15 @@ namespace OBRORIO.Tests
             Assert.Equal("adwoa@example.com", _host.Container.Resolve<IProfileRepository>().Get("233209990022").Email);
             Assert.Equal("Adwoa Darko", _host.Query("SELECT Fullname FROM Profile WHERE Msisdn = @p0", "233209990022"));
             Assert.Null(Update("233201112222").MobileNumber);
+            _server.Stop();
+            try
+            {
+                Assert.Null(Update("233209990022").MobileNumber);
+            }
+            finally
+            {
+                _server.Start();
+            }
         }
 
         [Fact]

@@ -43,6 +43,7 @@ namespace OBRORIO.Tests
             var pdf = items.Single(i => i.Id == 101);
             Assert.EndsWith("/files/basic-maths.pdf?claimCode=CLM-101-AMA&msisdn=%2b" + Ama, pdf.Url);
             Assert.Equal((6L, 12L), (pdf.Minage, pdf.Maxage));
+            Assert.Equal(3L, items.Single(i => i.Id == 102).Minage);
             Assert.Equal("Books", pdf.Genre);
             Assert.Equal("DOWNLOAD", pdf.BtnName);
 
@@ -81,8 +82,11 @@ namespace OBRORIO.Tests
         {
             var pdf = _host.Library.DownloadItem(Synced(101).Url);
             Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
-            var wav = ServicesHost.Wait<ServiceResult<byte[]>>(cb => _host.Library.DownloadItemAsync(cb, Synced(102).Url)).Object;
+            byte[] wav = null;
+            var progress = ServicesHost.Wait<int>(onProgress =>
+                wav = ServicesHost.Wait<ServiceResult<byte[]>>(cb => _host.Library.DownloadItemAsync(cb, Synced(102).Url, onProgress)).Object);
             Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(wav, 0, 4));
+            Assert.Equal(100, progress);
         }
 
         [Fact]

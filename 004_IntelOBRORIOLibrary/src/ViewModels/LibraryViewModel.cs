@@ -228,6 +228,13 @@ namespace Intel.OBRORIO.Library.ViewModels
             {
                 IList<Intel.OBRORIO.DTO.ItemDto> itemsDto;
 
+                // A failed fetch keeps the items already shown.
+                if (result.Object == null)
+                {
+                    IsBusy = false;
+                    return;
+                }
+
                 if (string.IsNullOrWhiteSpace(keyword))
                 {
                     itemsDto = result.Object;
