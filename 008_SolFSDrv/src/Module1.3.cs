@@ -118,6 +118,7 @@ internal unsafe partial class Module1
         char* str = String;
         char* pat = Pattern;
         char* star = null;
+        char* start = null;
         int skipped = 0;
         while (*str != 0)
         {
@@ -157,6 +158,7 @@ internal unsafe partial class Module1
                 {
                     str++;
                 }
+                start = str;
             }
             else if (c == '_')
             {
@@ -184,9 +186,9 @@ internal unsafe partial class Module1
                         return false;
                     }
                     pat = star;
-                    // Goes back to the % and undoes the _ skips. The inner scan advanced str, so
-                    // the next try starts further along, which keeps the loop finite.
-                    str -= skipped;
+                    // Goes back to the % and undoes the _ skips, so the next try starts one
+                    // character after this try's start, which keeps the loop finite.
+                    str = start + 1 - skipped;
                 }
             }
         }
@@ -696,6 +698,7 @@ internal unsafe partial class Module1
         char* mask = Mask;
         char* name = Name;
         char* star = null;
+        char* start = null;
         int skipped = 0;
         bool nameHasDot = false;
         while (*name != 0)
@@ -754,6 +757,7 @@ internal unsafe partial class Module1
                     }
                     name++;
                 }
+                start = name;
             }
             else
             {
@@ -778,7 +782,7 @@ internal unsafe partial class Module1
                         return false;
                     }
                     mask = star;
-                    name -= skipped;
+                    name = start + 1 - skipped;
                 }
             }
         }

@@ -495,10 +495,10 @@ internal partial class Module1
             // subtractions that follow bring each sum back down.
             sum1 += (adler2 & 0xffff) + 65521 - 1;
             sum2 = (adler1 >> 16) - (sum2/65521)*65521 + (adler2 >> 16) - rem + sum2 + 65521;
-            if (sum1 > 65521) sum1 -= 65521;
-            if (sum1 > 65521) sum1 -= 65521;
-            if (sum2 > (65521 << 1)) sum2 -= 65521 << 1;
-            if (sum2 > 65521) sum2 -= 65521;
+            if (sum1 >= 65521) sum1 -= 65521;
+            if (sum1 >= 65521) sum1 -= 65521;
+            if (sum2 >= (65521 << 1)) sum2 -= 65521 << 1;
+            if (sum2 >= 65521) sum2 -= 65521;
             return (uint)(sum2 << 16 | sum1);
         }
     }

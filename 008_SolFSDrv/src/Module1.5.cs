@@ -405,6 +405,7 @@ internal partial class Module1
     char* mask = Mask;
     char* name = Name;
     char* starPosition = null;
+    char* start = null;
     uint skipped = 0;
     int hasDot = 0;
     while (*name != '\0')
@@ -449,6 +450,7 @@ internal partial class Module1
             break;
           ++name;
         }
+        start = name;
         continue;
       }
       bool matches = CaseSensitive != 0 ? maskChar == nameChar : Module1.DsWideStrNCmpI(mask, name, 1U) == 0;
@@ -461,9 +463,9 @@ internal partial class Module1
       if (starPosition == null)
         return 0;
       mask = starPosition;
-      // The name is rewound by the characters consumed by '?' signs after the star, and the mask
-      // restarts from that star.
-      name -= skipped;
+      // The name is rewound to one past this try's start, less the characters consumed by '?'
+      // signs after the star, and the mask restarts from that star.
+      name = start + 1 - skipped;
     }
     while (*mask == '*')
       ++mask;
@@ -508,7 +510,7 @@ internal partial class Module1
     uint logicalDrives = Module1.GetLogicalDrives();
     // The search starts at index 3 (D:) and skips A: to C:. The buffer must hold at least 3
     // characters and gets ":" and a terminator even when no letter is free.
-    for (int index = 3; index < 32; ++index)
+    for (int index = 3; index < 26; ++index)
     {
       if ((1 << index & (int) logicalDrives) == 0)
       {

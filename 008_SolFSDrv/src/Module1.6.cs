@@ -1049,11 +1049,11 @@ internal partial class Module1
 			}
 		}
 		result = Module1.ConvertIOResult(error);
-		if (result == 0)
+		// A driver failure is reported through GetLastError, as in StorageGetLinkDestinationEx
+		// and StorageResolveLink below.
+		if (result == 0 && Module1.KSolFSCreateLink(*(int*)((byte*)storage + 64), LinkName, DestinationName) == 0)
 		{
-			// The driver's return value is discarded, so this reports success whenever the handle
-			// validates. StorageResolveLink below does the same.
-			Module1.KSolFSCreateLink(*(int*)((byte*)storage + 64), LinkName, DestinationName);
+			result = (int)Module1.GetLastError();
 		}
 		return Module1.ConvertIOResult(result);
 	}
@@ -1120,9 +1120,9 @@ internal partial class Module1
 			}
 		}
 		result = Module1.ConvertIOResult(error);
-		if (result == 0)
+		if (result == 0 && Module1.KSolFSResolveLink(*(int*)((byte*)storage + 64), LinkName, DestinationBuffer, DestinationBufferSize) == 0)
 		{
-			Module1.KSolFSResolveLink(*(int*)((byte*)storage + 64), LinkName, DestinationBuffer, DestinationBufferSize);
+			result = (int)Module1.GetLastError();
 		}
 		return Module1.ConvertIOResult(result);
 	}

@@ -258,7 +258,7 @@ else
   LLocResult = TStorageStartTransaction(*((int*)Self), TransactionPointer, (uint)(2u));
   if (LLocResult == 0)
     {
-    TTransactionAddObject(*((int*)TransactionPointer), Self);
+    LLocResult = TTransactionAddObject(*((int*)TransactionPointer), Self);
     }
   }
 return LLocResult;

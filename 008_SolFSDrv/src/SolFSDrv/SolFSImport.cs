@@ -1112,8 +1112,8 @@ namespace SolFSDrv
             SolFSWriteFileFunc WriteFileFunc);
 
         /// <summary>
-        /// The Boolean and the counts are outputs, while LogoBuffer is passed as an in-only string
-        /// of LogoBufferSize characters.
+        /// The Boolean, the counts and LogoBuffer (a buffer of LogoBufferSize characters) are
+        /// outputs.
         /// </summary>
         [DllImport( SolFSImport.SolFS_DLL, EntryPoint = "StorageIsValidStorageEx",
             CharSet = CharSet.Unicode)]
@@ -1122,7 +1122,7 @@ namespace SolFSDrv
             [MarshalAs( UnmanagedType.I1 )] out Boolean Corrupted,
 			out UInt32 StorageID,
 			out UInt32 PageSize,
-			String LogoBuffer,
+			StringBuilder LogoBuffer,
 			UInt32 LogoBufferSize);
 
         [DllImport( SolFSImport.SolFS_DLL, EntryPoint = "StorageLink",
@@ -1650,8 +1650,8 @@ namespace SolFSDrv
             out UInt32 MountingPointCount);
 
         /// <summary>
-        /// The StringBuilder capacity must cover MountingPointBufferSize. The LUID is marshaled by
-        /// value as a struct.
+        /// The StringBuilder capacity must cover MountingPointBufferSize. The LUID is passed as a
+        /// pointer to a struct that the native side fills in.
         /// </summary>
         [DllImport( SolFSImport.SolFS_DLL, EntryPoint = "StorageGetMountingPoint",
             CharSet = CharSet.Unicode)]
@@ -1662,7 +1662,7 @@ namespace SolFSDrv
 			StringBuilder MountingPointBuffer,
             ref UInt32 MountingPointBufferSize,
             out UInt32 Flags,
-            [MarshalAs(UnmanagedType.Struct)]
+            [MarshalAs(UnmanagedType.LPStruct), In, Out]
             LUID AuthenticationId);
 
         /// <summary>
@@ -1675,7 +1675,7 @@ namespace SolFSDrv
             nint Storage,
             String MountingPoint,
             UInt32 Flags,
-            [MarshalAs(UnmanagedType.Struct)]
+            [MarshalAs(UnmanagedType.LPStruct)]
             LUID AuthenticationId);
 
         [DllImport( SolFSImport.SolFS_DLL, EntryPoint = "StorageDeleteMountingPoint",
@@ -1684,7 +1684,7 @@ namespace SolFSDrv
             nint Storage,
             String MountingPoint,
             UInt32 Flags,
-            [MarshalAs(UnmanagedType.Struct)]
+            [MarshalAs(UnmanagedType.LPStruct)]
             LUID AuthenticationId);
 
         /// <summary>

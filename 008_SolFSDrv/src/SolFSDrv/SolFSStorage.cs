@@ -92,15 +92,18 @@ namespace SolFSDrv
 			try
 			{
 				// Keys are drawn until one is not yet in the table, so two live instances never
-				// share a key. The loop runs under m_Lock, but that mutex belongs to this instance
-				// alone.
-				do
+				// share a key. The table is shared by all instances, so it is locked itself: m_Lock
+				// belongs to this instance alone.
+				lock (g_Storages)
 				{
-					i = rnd.Next();
-				} while (g_Storages[i] != null);
+					do
+					{
+						i = rnd.Next();
+					} while (g_Storages[i] != null);
 
-				System.Runtime.InteropServices.GCHandle gch = System.Runtime.InteropServices.GCHandle.Alloc(this);
-				g_Storages.Add(i, gch);
+					System.Runtime.InteropServices.GCHandle gch = System.Runtime.InteropServices.GCHandle.Alloc(this);
+					g_Storages.Add(i, gch);
+				}
 				// The key is stored as a pointer-sized value because the native API takes user
 				// data as a pointer. GetFromHash turns it back into an int with ToInt32.
 				this.m_This = new IntPtr(i);
@@ -128,12 +131,15 @@ namespace SolFSDrv
 		/// </summary>
 		protected void FreeHash()
 		{
-			if (this.m_This != IntPtr.Zero)
+			lock (g_Storages)
 			{
-				System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)g_Storages[((IntPtr)this.m_This).ToInt32()];
-				g_Storages.Remove(((IntPtr)this.m_This).ToInt32());
-				gch.Free();
-				this.m_This = IntPtr.Zero;
+				if (this.m_This != IntPtr.Zero)
+				{
+					System.Runtime.InteropServices.GCHandle gch = (System.Runtime.InteropServices.GCHandle)g_Storages[((IntPtr)this.m_This).ToInt32()];
+					g_Storages.Remove(((IntPtr)this.m_This).ToInt32());
+					gch.Free();
+					this.m_This = IntPtr.Zero;
+				}
 			}
 		}
 
@@ -1513,12 +1519,13 @@ namespace SolFSDrv
 		}
 
 		/// <summary>
-		/// Called from Dispose. It closes with force unmount and marks the instance closed, so
-		/// CheckClosed then rejects most further calls.
+		/// Called from Dispose. It closes with force unmount, frees the callback key and marks the
+		/// instance closed, so CheckClosed then rejects most further calls.
 		/// </summary>
 		protected virtual void FinalClose()
 		{
 			this.Close(true);
+			this.FreeHash();
 			this.m_Closed = true;
 		}
 
@@ -1529,8 +1536,8 @@ namespace SolFSDrv
 
 		/// <summary>
 		/// The force flag is set on the storage handle right before StorageClose, so it applies to
-		/// that close. FreeHash runs whether or not a storage was open. After Close the key is
-		/// gone, so an instance must not be opened again after it has been closed.
+		/// that close. The callback key stays until FinalClose, so the instance can be opened
+		/// again after it has been closed.
 		/// </summary>
 		public virtual void Close(bool force)
 		{
@@ -1549,8 +1556,6 @@ namespace SolFSDrv
 					this.m_Storage = IntPtr.Zero;
 					this.m_Active = false;
 				}
-
-				this.FreeHash();
 			}
 			finally
 			{
@@ -1782,9 +1787,8 @@ namespace SolFSDrv
 					this.Close();
 				}
 				this.PreOpen();
-				// The logo passed in is not forwarded. The call uses m_Logo, and the overwrite
-				// flag is passed through as given.
-				CheckStorageResult(SolFSDrv.SolFSImport.StorageCreate(fileName, overwrite, (uint)pageSize, this.m_Logo, out storage, this.m_PathSeparator, this.m_UseTransactions, this.m_UseAccessTime));
+				// The logo and the overwrite flag are passed through as given.
+				CheckStorageResult(SolFSDrv.SolFSImport.StorageCreate(fileName, overwrite, (uint)pageSize, logo, out storage, this.m_PathSeparator, this.m_UseTransactions, this.m_UseAccessTime));
 				this.Opened(storage, true);
 			}
 			finally
@@ -1806,7 +1810,7 @@ namespace SolFSDrv
 					this.Close();
 				}
 				this.PreOpen();
-				CheckStorageResult(SolFSDrv.SolFSImport.StorageCreateCB(fileName, overwrite, (uint)pageSize, this.m_Logo, out storage, this.m_PathSeparator, this.m_UseTransactions, this.m_UseAccessTime, this.m_ReadOnly, this.m_This, this.m_OnCreateFileFunc, this.m_OnOpenFileFunc, this.m_OnCloseFileFunc, this.m_OnFlushFileFunc, this.m_OnDeleteFileFunc, this.m_OnGetFileSizeFunc, this.m_OnSetFileSizeFunc, this.m_OnSeekFileFunc, this.m_OnReadFileFunc, this.m_OnWriteFileFunc));
+				CheckStorageResult(SolFSDrv.SolFSImport.StorageCreateCB(fileName, overwrite, (uint)pageSize, logo, out storage, this.m_PathSeparator, this.m_UseTransactions, this.m_UseAccessTime, this.m_ReadOnly, this.m_This, this.m_OnCreateFileFunc, this.m_OnOpenFileFunc, this.m_OnCloseFileFunc, this.m_OnFlushFileFunc, this.m_OnDeleteFileFunc, this.m_OnGetFileSizeFunc, this.m_OnSetFileSizeFunc, this.m_OnSeekFileFunc, this.m_OnReadFileFunc, this.m_OnWriteFileFunc));
 				this.Opened(storage, true);
 			}
 			finally
@@ -2056,8 +2060,7 @@ namespace SolFSDrv
 
 		/// <summary>
 		/// Formats the file at m_FileName. If storage encryption and a password are configured, it
-		/// then opens the storage, encrypts it and closes it. Close frees this instance's callback
-		/// key.
+		/// then opens the storage, encrypts it and closes it.
 		/// </summary>
 		public void FormatFixedSize(long fileSize, int flags)
 		{
@@ -3138,13 +3141,13 @@ namespace SolFSDrv
 		public void DeleteMountingPoint(string mountingPoint, uint flags, ref LUID authenticationId)
 		{
 			this.CheckActive();
-			SolFSDrv.SolFSImport.StorageDeleteMountingPoint(this.m_Storage, mountingPoint, flags, authenticationId);
+			CheckStorageResult(SolFSDrv.SolFSImport.StorageDeleteMountingPoint(this.m_Storage, mountingPoint, flags, authenticationId));
 		}
 
 		public void DeleteMountingPoint(string mountingPoint, uint flags, LUID authenticationId)
 		{
 			this.CheckActive();
-			SolFSDrv.SolFSImport.StorageDeleteMountingPoint(this.m_Storage, mountingPoint, flags, authenticationId);
+			CheckStorageResult(SolFSDrv.SolFSImport.StorageDeleteMountingPoint(this.m_Storage, mountingPoint, flags, authenticationId));
 		}
 
 		/// <summary>
@@ -3182,14 +3185,24 @@ namespace SolFSDrv
 			else if (!string.IsNullOrEmpty(processName))
 			{
 				r.ProcessType = 2;
-				// The name is copied to unmanaged UTF-16 memory that this method does not release.
+				// The name is copied to unmanaged UTF-16 memory, released once the call is done.
 				r.Process.ProcessFileName = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(processName);
 			}
 			else
 			{
 				CheckStorageResult(87);
 			}
-			CheckStorageResult(SolFSDrv.SolFSImport.StorageAddProcessRestriction(this.m_Storage, r));
+			try
+			{
+				CheckStorageResult(SolFSDrv.SolFSImport.StorageAddProcessRestriction(this.m_Storage, r));
+			}
+			finally
+			{
+				if (r.ProcessType == 2)
+				{
+					System.Runtime.InteropServices.Marshal.FreeHGlobal(r.Process.ProcessFileName);
+				}
+			}
 		}
 
 		public void AddGrantedProcess(string processName, uint processId, bool includeChildren, SolFSDesiredAccess desiredAccess)
@@ -3224,7 +3237,17 @@ namespace SolFSDrv
 				// Neither given raises -24, "Invalid parameter".
 				CheckStorageResult(-24);
 			}
-			CheckStorageResult(SolFSDrv.SolFSImport.StorageDeleteProcessRestriction(this.m_Storage, r));
+			try
+			{
+				CheckStorageResult(SolFSDrv.SolFSImport.StorageDeleteProcessRestriction(this.m_Storage, r));
+			}
+			finally
+			{
+				if (r.ProcessType == 2)
+				{
+					System.Runtime.InteropServices.Marshal.FreeHGlobal(r.Process.ProcessFileName);
+				}
+			}
 		}
 
 		public void DeleteGrantedProcess(string processName, uint processId)

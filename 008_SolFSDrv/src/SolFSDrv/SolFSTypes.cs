@@ -35,7 +35,7 @@ namespace SolFSDrv
     [Flags]
     public enum SolFSDesiredAccess : uint { paRead = 1, paWrite = 2, paReadWrite = paRead | paWrite }
 
-    /// <summary>A logon session id, passed to the mounting point calls by value, or as null.</summary>
+    /// <summary>A logon session id, passed to the mounting point calls as a pointer, or as null.</summary>
     [StructLayout(LayoutKind.Sequential)]
     public class LUID
     {
