@@ -196,10 +196,12 @@ namespace Intel.OBRORIO.LocalData
 
                     string createSQL = GetDbCreateScript();
 
-                    SQLiteCommand command = new SQLiteCommand(createSQL, sqliteConnection);
-                    // If this throws, the file already exists, so later runs skip creation and
-                    // find no tables.
-                    command.ExecuteNonQuery();
+                    using (SQLiteCommand command = new SQLiteCommand(createSQL, sqliteConnection))
+                    {
+                        // If this throws, the file already exists, so later runs skip creation and
+                        // find no tables.
+                        command.ExecuteNonQuery();
+                    }
                 }
 
             }

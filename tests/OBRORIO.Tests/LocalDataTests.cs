@@ -58,6 +58,9 @@ namespace OBRORIO.Tests
             Assert.Equal(1, profiles.Commit());
             Assert.Equal("222", new ProfileRepository(_factory).GetCurrent().Msisdn);
             Assert.Equal(2, profiles.GetAll().Count());
+            profiles.SaveOrUpdate(new Profile { Msisdn = "111", Fullname = "Renamed" });
+            profiles.Commit();
+            Assert.Equal("Renamed", profiles.Get("111").Fullname);
         }
 
         [Fact]
@@ -76,11 +79,20 @@ namespace OBRORIO.Tests
             library.SaveOrUpdate(loaded);
             library.Commit();
             Assert.Equal("Renamed", library.GetByMsisdn("111").Single(i => i.Id == 2).Title);
+            var fresh = Library(2, "111");
+            fresh.Title = "Again";
+            library.SaveOrUpdate(fresh);
+            library.Commit();
+            Assert.Equal("Again", library.GetByMsisdn("111").Single(i => i.Id == 2).Title);
 
             var downloads = new DownloadRepository(_factory);
             downloads.SaveOrUpdate(Download(1, "111"));
             downloads.Commit();
-            Assert.NotNull(downloads.Get(1, "111"));
+            var freshDownload = Download(1, "111");
+            freshDownload.Url = "e/1";
+            downloads.SaveOrUpdate(freshDownload);
+            downloads.Commit();
+            Assert.Equal("e/1", downloads.Get(1, "111").Url);
             Assert.Null(downloads.Get(1, "222"));
             Assert.Single(downloads.Search("111", "Title"));
             downloads.Delete(downloads.Get(1, "111"));
@@ -99,6 +111,9 @@ namespace OBRORIO.Tests
             settings.SaveOrUpdate(loaded);
             settings.Commit();
             Assert.Equal("False", new SettingRepository(_factory).Get("EULA").Value);
+            settings.SaveOrUpdate(new Setting { Key = "EULA", Value = "True", ValueType = "bool" });
+            settings.Commit();
+            Assert.Equal("True", settings.Get("EULA").Value);
             Assert.Null(settings.Get("missing"));
         }
 

@@ -39,13 +39,14 @@ namespace Intel.OBRORIO.LocalData.Repositories
         }
 
         /// <summary>
-        /// Get tracks the row it loads. Attaching a different instance with the same key then
-        /// throws.
+        /// Get tracks the row it loads, so an existing row is updated by copying the entity's values
+        /// onto that tracked instance.
         /// </summary>
         public override void SaveOrUpdate(LibraryItem entity)
         {
-            if (Get(entity.Id, entity.Msisdn) != null)
-                _context.Entry(entity).State =  EntityState.Modified;
+            var existing = Get(entity.Id, entity.Msisdn);
+            if (existing != null)
+                _context.Entry(existing).CurrentValues.SetValues(entity);
             else // Insert new entity
                  _context.DbSet<LibraryItem>().Add(entity);
         }

@@ -29,13 +29,14 @@ namespace Intel.OBRORIO.LocalData.Repositories
         }
 
         /// <summary>
-        /// Updating works only when the entity is the instance already tracked, or no other
-        /// instance with the same key is tracked.
+        /// An existing row is updated by copying the entity's values onto the instance that Get
+        /// tracks, whether or not it is the same instance.
         /// </summary>
         public override void SaveOrUpdate(Profile entity)
         {
-            if (Get(entity.Msisdn) != null)
-                _context.Entry(entity).State = EntityState.Modified;
+            var existing = Get(entity.Msisdn);
+            if (existing != null)
+                _context.Entry(existing).CurrentValues.SetValues(entity);
             else // Insert new entity
                 _context.DbSet<Profile>().Add(entity);
         }

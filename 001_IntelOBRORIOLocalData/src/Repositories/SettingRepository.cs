@@ -23,13 +23,14 @@ namespace Intel.OBRORIO.LocalData.Repositories
         }
 
         /// <summary>
-        /// Inserts when the key is new, otherwise marks the entity Modified. Nothing is written
-        /// until Commit.
+        /// Inserts when the key is new, otherwise copies the entity's values onto the tracked row.
+        /// Nothing is written until Commit.
         /// </summary>
         public override void SaveOrUpdate(Setting entity)
         {
-            if (Get(entity.Key) != null)
-                _context.Entry(entity).State =  EntityState.Modified;
+            var existing = Get(entity.Key);
+            if (existing != null)
+                _context.Entry(existing).CurrentValues.SetValues(entity);
             else // Insert new entity
                 _context.DbSet<Setting>().Add(entity);
         }
