@@ -41,7 +41,7 @@ namespace Solfs_Installer
                         Environment.Exit(100);                            
                     }
                 }
-                else
+                else if (args[0].ToString() == "uninstall")
                 {
                     install_result = UnInstall_Drivers(args[1], args[2]);
 
@@ -62,6 +62,11 @@ namespace Solfs_Installer
                     {
                         Environment.Exit(110);
                     }
+                }
+                else
+                {
+                    Console.WriteLine("Unknown mode: " + args[0]);
+                    Environment.Exit(119);
                 }
 
             }else
