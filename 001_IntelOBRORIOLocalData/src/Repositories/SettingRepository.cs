@@ -17,9 +17,9 @@ namespace Intel.OBRORIO.LocalData.Repositories
         /// <summary>
         /// Looks up by the Key primary key. Returns null if there is no such key.
         /// </summary>
-        public Setting Get(string msisdn)
+        public Setting Get(string key)
         {
-            return _context.DbSet<Setting>().Find(msisdn);            
+            return _context.DbSet<Setting>().Find(key);            
         }
 
         /// <summary>

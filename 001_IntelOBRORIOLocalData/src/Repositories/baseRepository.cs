@@ -67,10 +67,7 @@ namespace Intel.OBRORIO.LocalData.Repositories
             // Rewinds the stream, or ReadObject would start at the end and read nothing.
             stream.Position = 0;
 
-            T copyEntity;
-            copyEntity = (T)serializer.ReadObject(stream);
-
-            return copyEntity;
+            return (T)serializer.ReadObject(stream);
         }
         #endregion
 
