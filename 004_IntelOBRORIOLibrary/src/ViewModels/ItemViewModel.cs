@@ -147,7 +147,7 @@ namespace Intel.OBRORIO.Library.ViewModels
             var mime = (_item.Mime ?? string.Empty).ToLowerInvariant();
             IContentView view = mime == "application/pdf" ? new PDFContentView(viewModel)
                 : mime.StartsWith("audio/") || mime.StartsWith("video/") ? new MediaView(viewModel)
-                : (IContentView)new WPFWebContentView(viewModel);
+                : new WPFWebContentView(viewModel);
             new ContentWindow(view, Title) { Owner = Application.Current.MainWindow }.ShowDialog();
         }
 

@@ -125,10 +125,10 @@ namespace Intel.OBRORIO.Library.ViewModels
         /// True shows the downloading message. False puts the loading message back before clearing
         /// busy, so the next load shows the right text.
         /// </summary>
-        private void Downloading(bool obj)
+        private void Downloading(bool isDownloading)
         {
 
-            if (obj)
+            if (isDownloading)
             {
                 BusyMessage = Resources.Downloading;
             }
@@ -136,7 +136,7 @@ namespace Intel.OBRORIO.Library.ViewModels
             {
                 BusyMessage = Resources.LoadingLibrary;
             }
-            IsBusy = obj;
+            IsBusy = isDownloading;
         }
 
         #endregion
@@ -152,28 +152,28 @@ namespace Intel.OBRORIO.Library.ViewModels
         }
 
         /* Handles deletion of contents
-         * obj: ID of the item to delete
+         * id: ID of the item to delete
          */
 
-        private void DeleteDownloadedItem(long obj)
+        private void DeleteDownloadedItem(long id)
         {
             // Closing also sets SelectedItem to null through the WindowState setter, so the item
             // is always looked up again below.
             WindowState = WindowState.Closed; // handle delete from library view.
 
-            if ((SelectedItem == null) || (SelectedItem.Id != obj))
-                _selectedItem = Items.FirstOrDefault(i => i.Id == obj);
+            if ((SelectedItem == null) || (SelectedItem.Id != id))
+                _selectedItem = Items.FirstOrDefault(i => i.Id == id);
 
             // An id that is not in Items raises no confirmation and deletes nothing.
-            if (SelectedItem == null || obj != SelectedItem.Id) return;
+            if (SelectedItem == null || id != SelectedItem.Id) return;
             //Confirmation Dialog
             _confirmationInteractionRequest.Raise(
                 new Confirmation { Title = Resources.Confirm, Content = Resources.ConfirmDeleteMessage }, OnDialogClosed);
         }
 
-        private void MoreInformation(long obj)
+        private void MoreInformation(long id)
         {
-            SelectedItem = Items.FirstOrDefault(i => i.Id == obj);
+            SelectedItem = Items.FirstOrDefault(i => i.Id == id);
         }
 
         /// <summary>
@@ -246,9 +246,9 @@ namespace Intel.OBRORIO.Library.ViewModels
                     keyword = keyword.ToLower();
                     itemsDto =
                         result.Object.Where(
-                            items =>
-                                items.Title.ToLower().Contains(keyword) || items.Owner.ToLower().Contains(keyword) ||
-                                items.Desc.ToLower().Contains(keyword) || items.Genre.ToLower().Contains(keyword)).ToList();
+                            item =>
+                                item.Title.ToLower().Contains(keyword) || item.Owner.ToLower().Contains(keyword) ||
+                                item.Desc.ToLower().Contains(keyword) || item.Genre.ToLower().Contains(keyword)).ToList();
                 }
 
                 foreach (var i in itemsDto)
@@ -283,8 +283,7 @@ namespace Intel.OBRORIO.Library.ViewModels
         {
             // Prism reuses this instance only while the signed-in user is unchanged. Another user
             // gets a new view.
-            var isNavTarget = (UserId == ApplicationGlobals.CurrentUserMsisdn);
-            return isNavTarget;
+            return UserId == ApplicationGlobals.CurrentUserMsisdn;
         }
 
         public void OnNavigatedFrom(NavigationContext navigationContext)

@@ -19,7 +19,7 @@ namespace Intel.OBRORIO.Library.Views
             mediaPlayer.Items.Clear();
             // Cleared first so the player holds only this item. ContentSource must be an absolute
             // URI, or the Uri constructor throws.
-            mediaPlayer.Items.Add(new C1.WPF.MediaPlayer.C1MediaItem { MediaSource = new Uri(((ContentViewModel)viewModel).ContentSource) });
+            mediaPlayer.Items.Add(new C1.WPF.MediaPlayer.C1MediaItem { MediaSource = new Uri(viewModel.ContentSource) });
         }
 
         public IViewModel ViewModel
