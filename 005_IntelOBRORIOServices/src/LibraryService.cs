@@ -162,7 +162,7 @@ namespace Intel.OBRORIO.Services
         /// <summary>
         /// Adds the specified download item to the local store of download items for this user
         /// </summary>
-        /// <param name="item">the item to be added (ideally always a DownloadItem, but may be a baseItem if not yet downloaded)</param>
+        /// <param name="newItem">the item to be added (ideally always a DownloadItem, but may be a baseItem if not yet downloaded)</param>
         /// <returns>a new item containing references to the downloaded content</returns>
         public ItemDto AddDownload(ItemDto newItem)
         {
