@@ -27,7 +27,7 @@ namespace Intel.OBRORIO.TitleBar
         private bool _isEOL;
 
         /// <summary>
-        /// IComanndSource
+        /// ICommandSource
         /// </summary>
         public DelegateCommand LogOutCommand { get; private set; }
         public DelegateCommand LaunchStoreCommand { get; private set; }
@@ -252,13 +252,13 @@ namespace Intel.OBRORIO.TitleBar
         /// <summary>
         /// Event listening for Logins and Logouts triggered from the AccountManagement module.
         /// </summary>
-        /// <param name="obj">The value of the event: true for Login, false for Logout</param>
-        private void LoggedInChanged(bool obj)
+        /// <param name="loggedIn">The value of the event: true for Login, false for Logout</param>
+        private void LoggedInChanged(bool loggedIn)
         {
             // Setting LoggedIn first refreshes command enablement before navigation happens.
-            LoggedIn = obj;
+            LoggedIn = loggedIn;
             // If we're logged in, heade to the personal library.
-            if(obj)
+            if(loggedIn)
             {
                 // In EOL mode only the local library is used, so a fresh login never loads from
                 // the server.
@@ -396,12 +396,12 @@ namespace Intel.OBRORIO.TitleBar
         /// <summary>
         /// Event triggered whenever the EULA is accepted in the AccountManagement module.
         /// </summary>
-        /// <param name="obj">The value of the event.</param>
-        private void EulaUpdated(bool obj)
+        /// <param name="accepted">The value of the event.</param>
+        private void EulaUpdated(bool accepted)
         {
             // Re-running the checks lets a EULA accepted after startup trigger the asset check
             // without a restart.
-            EulaAccepted = obj;
+            EulaAccepted = accepted;
             InitialisationChecks();
         }
 
