@@ -616,16 +616,16 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static ushort SwapWord(ushort xxx)
+    internal static ushort SwapWord(ushort value)
     {
         // For example, 0x1234 becomes 0x3412.
-        return (ushort)(((xxx << 8) & 0xFF00) | (xxx >> 8));
+        return (ushort)(((value << 8) & 0xFF00) | (value >> 8));
     }
 
-    internal static uint SwapLongWord(uint xxx)
+    internal static uint SwapLongWord(uint value)
     {
         // Reverses the byte order. For example, 0x11223344 becomes 0x44332211.
-        return ((xxx & 0xFF00u) | (xxx << 16)) << 8 | ((xxx & 0xFF0000u) | (xxx >> 16)) >> 8;
+        return ((value & 0xFF00u) | (value << 16)) << 8 | ((value & 0xFF0000u) | (value >> 16)) >> 8;
     }
 
     internal static void StoreToLongLongWord(uint Lo, uint Hi, ulong* Value)

@@ -11,7 +11,7 @@ internal partial class Module1
 
     internal static double cosh(double _X)
     {
-        return any(_X);
+        return CoshDouble(_X);
     }
 
 
@@ -42,13 +42,13 @@ internal partial class Module1
 
     internal static unsafe double frexp(double _X, int* _Y)
     {
-        return anz(_X, _Y);
+        return FrexpDouble(_X, _Y);
     }
 
 
     internal static double ldexp(double _X, int _Y)
     {
-        return aoa(_X, _Y);
+        return LdexpDouble(_X, _Y);
     }
 
 
@@ -84,7 +84,7 @@ internal partial class Module1
 
     internal static double sinh(double _X)
     {
-        return aoc(_X);
+        return SinhDouble(_X);
     }
 
 
@@ -102,7 +102,7 @@ internal partial class Module1
 
     internal static double tanh(double _X)
     {
-        return aod(_X);
+        return TanhDouble(_X);
     }
 
 
@@ -205,7 +205,7 @@ internal partial class Module1
     /// to uint is 2147483648. Example: 3 to the 5, with n = 101 in binary, multiplies in 3 and 81,
     /// giving 243.
     /// </summary>
-    internal static double ajz(double _X, int _Y)
+    internal static double PowDoubleInt(double _X, int _Y)
     {
         uint n;
         if (_Y >= 0)
@@ -246,9 +246,9 @@ internal partial class Module1
 
 
     /// <summary>
-    /// Same as ajz for float, with each product computed in double before rounding back.
+    /// Same as PowDoubleInt for float, with each product computed in double before rounding back.
     /// </summary>
-    internal static float aka(float _X, int _Y)
+    internal static float PowFloatInt(float _X, int _Y)
     {
         uint n;
         if (_Y >= 0)
@@ -522,7 +522,7 @@ internal partial class Module1
     internal static unsafe uint crc32(uint crc, byte* buf, uint len)
     {
         // A null buffer returns 0 regardless of crc; 0 is the initial CRC-32 value.
-        return (buf == null) ? 0U : akc(crc, buf, len);
+        return (buf == null) ? 0U : crc32_little(crc, buf, len);
     }
 
 
@@ -531,7 +531,7 @@ internal partial class Module1
     /// matching row. Example: vec 0b101 gives mat[0] ^ mat[2]. Only as many rows are read as vec
     /// has significant bits.
     /// </summary>
-    internal static unsafe uint ake(uint* mat, uint vec)
+    internal static unsafe uint gf2_matrix_times(uint* mat, uint vec)
     {
         uint sum = 0;
 
@@ -551,7 +551,7 @@ internal partial class Module1
     /// and mat must be separate 32-entry buffers, because rows of mat are still read after earlier
     /// rows of square have been written.
     /// </summary>
-    internal static unsafe void akf(uint* square, uint* mat)
+    internal static unsafe void gf2_matrix_square(uint* square, uint* mat)
     {
         int n;
         uint sum;
@@ -624,7 +624,7 @@ internal partial class Module1
         strm->adler = (int)t;
         s->last_flush = 0; /*Z_NO_FLUSH*/
         _tr_init(s);
-        akj(s);
+        lm_init(s);
         return 0 /*Z_OK*/;
     }
 
@@ -664,7 +664,7 @@ internal partial class Module1
     /// prev_length. It records the match position in match_start and returns the length, never more
     /// than lookahead.
     /// </summary>
-    internal static unsafe uint akk(internal_state* s, uint cur_match)
+    internal static unsafe uint longest_match(internal_state* s, uint cur_match)
     {
         byte* scan, match;
         int len;
@@ -775,7 +775,7 @@ internal partial class Module1
     /// Tries only the single candidate cur_match. It returns 2, below the 3-byte minimum, when
     /// there is no usable match, and match_start is changed only for a match of 3 or more.
     /// </summary>
-    internal static unsafe uint akl(internal_state* s, uint cur_match)
+    internal static unsafe uint longest_match_fast(internal_state* s, uint cur_match)
     {
         var scan = s->window + s->strstart;
         var window = s->window;
@@ -915,7 +915,7 @@ internal partial class Module1
     /// already seen in *have. It stops after the fourth byte, so the return value is the number of
     /// bytes consumed, not always len.
     /// </summary>
-    internal static unsafe uint akt(uint* have, byte* buf, uint len)
+    internal static unsafe uint syncsearch(uint* have, byte* buf, uint len)
     {
         uint n = *have;
         uint b = 0;
@@ -964,7 +964,7 @@ internal partial class Module1
     /// Starts a new block: clears all literal, distance and bit-length frequencies and the block
     /// counters. Each tree entry is 4 bytes, so the short arrays are indexed at code * 2.
     /// </summary>
-    internal static unsafe void akw(internal_state* s)
+    internal static unsafe void init_block(internal_state* s)
     {
         int n;
 
@@ -999,7 +999,7 @@ internal partial class Module1
     /// Moves heap[k] down a 1-based heap ordered by frequency, with ties going to the smaller
     /// depth, until neither child is smaller.
     /// </summary>
-    internal static unsafe void akx(internal_state* s, ct_data_s* tree, int k)
+    internal static unsafe void pqdownheap(internal_state* s, ct_data_s* tree, int k)
     {
         int v = s->heap[k];
         int j = k << 1;
@@ -1040,7 +1040,7 @@ internal partial class Module1
     /// repeats of the previous length, as 17 for 3 to 10 zeros, or as 18 for 11 to 138 zeros. tree
     /// needs max_code + 2 entries.
     /// </summary>
-    internal static unsafe void alb(internal_state* s, ct_data_s* tree, int max_code)
+    internal static unsafe void scan_tree(internal_state* s, ct_data_s* tree, int max_code)
     {
         int n;
         int prevlen = -1;
@@ -1107,7 +1107,7 @@ internal partial class Module1
     /// Reverses the low len bits: code 6 (110) with len 3 gives 3 (011). A len of 0 or less acts
     /// like 1.
     /// </summary>
-    internal static uint alh(uint code, int len)
+    internal static uint bi_reverse(uint code, int len)
     {
         uint res = 0;
         do

@@ -1829,7 +1829,7 @@ namespace SolFSDrv
 
         [DllImport( SolFSImport.SolFS_DLL, EntryPoint = "StorageSetFileSystemName",
             CharSet = CharSet.Unicode)]
-        internal static extern int StorageSetFileSystemName( nint Storage, String FileSyetemName );
+        internal static extern int StorageSetFileSystemName( nint Storage, String FileSystemName );
 
         #endregion // Methods
     }
