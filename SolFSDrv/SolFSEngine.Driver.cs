@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-internal partial class Module1
+internal partial class SolFSEngine
 {
   /// <summary>
   /// The buffer holds the temp path with FolderName appended and no trailing backslash. The caller
@@ -11,7 +11,7 @@ internal partial class Module1
   {
     char* result = null;
     int succeeded = 0;
-    uint nBufferLength = Module1.GetTempPathW(0U, null);
+    uint nBufferLength = SolFSEngine.GetTempPathW(0U, null);
     if (nBufferLength != 0U)
     {
       uint num1;
@@ -27,8 +27,8 @@ internal partial class Module1
       // The sum counts the temp path length including its terminator, plus the folder length, plus
       // 1. That leaves room for the appended name and its terminator.
       uint num3 = num1 + nBufferLength + 1U;
-      result = (char*) Module1.malloc(num3 * 2U);
-      if (result != null && Module1.GetTempPathW(num3, result) != 0U)
+      result = (char*) SolFSEngine.malloc(num3 * 2U);
+      if (result != null && SolFSEngine.GetTempPathW(num3, result) != 0U)
       {
         if (FolderName != null)
         {
@@ -54,13 +54,13 @@ internal partial class Module1
       }
     }
     // The last error is saved here so that free does not overwrite the error the caller sees.
-    uint lastError = Module1.GetLastError();
+    uint lastError = SolFSEngine.GetLastError();
     if (succeeded == 0)
     {
-      Module1.free((void*) result);
+      SolFSEngine.free((void*) result);
       result = null;
     }
-    Module1.SetLastError(lastError);
+    SolFSEngine.SetLastError(lastError);
     return result;
   }
 
@@ -75,7 +75,7 @@ internal partial class Module1
     char* p0 = DirName;
     while (*p0 != '\0')
       ++p0;
-    char* DirName1 = (char*) Module1.malloc((uint) ((p0 - DirName) * 2 + 2));
+    char* DirName1 = (char*) SolFSEngine.malloc((uint) ((p0 - DirName) * 2 + 2));
     if (DirName1 == null)
       return result;
     char* p1 = DirName;
@@ -89,7 +89,7 @@ internal partial class Module1
     bool failed = false;
     // The search starts at index 1 so that a leading backslash, as in a UNC or rooted path, is not
     // treated as a directory to create.
-    char* pwsz2 = Module1.aoe(DirName1 + 1, '\\');
+    char* pwsz2 = SolFSEngine.aoe(DirName1 + 1, '\\');
     while (pwsz2 != null)
     {
       char* lpPathName = pwsz2;
@@ -98,20 +98,20 @@ internal partial class Module1
       if (!(lpPathName > DirName1 && *(lpPathName - 1) == ':'))
       {
         *lpPathName = '\0';
-        if (Module1.CreateDirectoryW(DirName1, null) == 0 && Module1.GetLastError() != 183U)
+        if (SolFSEngine.CreateDirectoryW(DirName1, null) == 0 && SolFSEngine.GetLastError() != 183U)
         {
           failed = true;
           break;
         }
         *lpPathName = '\\';
       }
-      pwsz2 = Module1.aoe(lpPathName + 1, '\\');
+      pwsz2 = SolFSEngine.aoe(lpPathName + 1, '\\');
     }
-    if (!failed && (Module1.CreateDirectoryW(DirName1, null) != 0 || Module1.GetLastError() == 183U))
+    if (!failed && (SolFSEngine.CreateDirectoryW(DirName1, null) != 0 || SolFSEngine.GetLastError() == 183U))
       result = 1;
-    uint lastError = Module1.GetLastError();
-    Module1.free((void*) DirName1);
-    Module1.SetLastError(lastError);
+    uint lastError = SolFSEngine.GetLastError();
+    SolFSEngine.free((void*) DirName1);
+    SolFSEngine.SetLastError(lastError);
     return result;
   }
 
@@ -137,22 +137,22 @@ internal partial class Module1
     sbyte* Guid,
     int* RebootRequired)
   {
-    return Module1.DsiInstallHelperDll(null, BinaryPathName, Guid, RebootRequired);
+    return SolFSEngine.DsiInstallHelperDll(null, BinaryPathName, Guid, RebootRequired);
   }
 
   internal static unsafe void* memchr(void* _Pv, int _C, uint _N)
   {
-    return Module1.aog(_Pv, _C, _N);
+    return SolFSEngine.aog(_Pv, _C, _N);
   }
 
   internal static unsafe char* wcsstr(char* _Str, char* _SubStr)
   {
-    return Module1.aoh(_Str, _SubStr);
+    return SolFSEngine.aoh(_Str, _SubStr);
   }
 
   internal static unsafe int DeleteFile(char* lpFileName)
   {
-    return Module1.DeleteFileW(lpFileName);
+    return SolFSEngine.DeleteFileW(lpFileName);
   }
 
   internal static unsafe int CopyFile(
@@ -160,28 +160,28 @@ internal partial class Module1
     char* lpNewFileName,
     int bFailIfExists)
   {
-    return Module1.CopyFileW(lpExistingFileName, lpNewFileName, bFailIfExists);
+    return SolFSEngine.CopyFileW(lpExistingFileName, lpNewFileName, bFailIfExists);
   }
 
-  internal static int DsIsX64System() => Module1.DsIsWow64Process();
+  internal static int DsIsX64System() => SolFSEngine.DsIsWow64Process();
 
   internal static unsafe int DsUnregisterService(char* ServiceName)
   {
     int num = 0;
     SC_HANDLE__* hSCObject1 = null;
-    SC_HANDLE__* hSCObject2 = Module1.OpenSCManagerW((char*) null, (char*) null, 983103U);
+    SC_HANDLE__* hSCObject2 = SolFSEngine.OpenSCManagerW((char*) null, (char*) null, 983103U);
     if (hSCObject2 != null)
     {
-      hSCObject1 = Module1.OpenServiceW(hSCObject2, ServiceName, 65536U);
+      hSCObject1 = SolFSEngine.OpenServiceW(hSCObject2, ServiceName, 65536U);
       if (hSCObject1 != null)
-        num = Module1.DeleteService(hSCObject1) != 0 ? 1 : 0;
+        num = SolFSEngine.DeleteService(hSCObject1) != 0 ? 1 : 0;
     }
-    uint lastError = Module1.GetLastError();
+    uint lastError = SolFSEngine.GetLastError();
     if (hSCObject2 != null)
-      Module1.CloseServiceHandle(hSCObject2);
+      SolFSEngine.CloseServiceHandle(hSCObject2);
     if (hSCObject1 != null)
-      Module1.CloseServiceHandle(hSCObject1);
-    Module1.SetLastError(lastError);
+      SolFSEngine.CloseServiceHandle(hSCObject1);
+    SolFSEngine.SetLastError(lastError);
     return num;
   }
 
@@ -194,28 +194,28 @@ internal partial class Module1
     SC_HANDLE__* hSCManager;
     int num = 0;
     *(int*) ServiceInstalled = 0;
-    hSCManager = Module1.OpenSCManagerW((char*) null, (char*) null, 1U);
+    hSCManager = SolFSEngine.OpenSCManagerW((char*) null, (char*) null, 1U);
     if (hSCManager != null)
     {
-      hService = Module1.OpenServiceW(hSCManager, ServiceName, 4U);
+      hService = SolFSEngine.OpenServiceW(hSCManager, ServiceName, 4U);
       if (hService == null)
       {
-        if (Module1.GetLastError() == 1060U)
+        if (SolFSEngine.GetLastError() == 1060U)
           num = 1;
       }
       else
       {
         *(int*) ServiceInstalled = 1;
-        if ((IntPtr) ServiceStatus == IntPtr.Zero || Module1.QueryServiceStatus(hService, ServiceStatus) != 0)
+        if ((IntPtr) ServiceStatus == IntPtr.Zero || SolFSEngine.QueryServiceStatus(hService, ServiceStatus) != 0)
           num = 1;
       }
     }
-    uint lastError = Module1.GetLastError();
+    uint lastError = SolFSEngine.GetLastError();
     if (hService != null)
-      Module1.CloseServiceHandle(hService);
+      SolFSEngine.CloseServiceHandle(hService);
     if (hSCManager != null)
-      Module1.CloseServiceHandle(hSCManager);
-    Module1.SetLastError(lastError);
+      SolFSEngine.CloseServiceHandle(hSCManager);
+    SolFSEngine.SetLastError(lastError);
     return num;
   }
 
@@ -224,7 +224,7 @@ internal partial class Module1
     int ForceAppsClosed,
     int RebootAfterShutdown)
   {
-    return Module1.DsSetShutdownPrivilege() != 0 ? Module1.InitiateSystemShutdownW(null, null, Timeout, ForceAppsClosed, RebootAfterShutdown) : 0;
+    return SolFSEngine.DsSetShutdownPrivilege() != 0 ? SolFSEngine.InitiateSystemShutdownW(null, null, Timeout, ForceAppsClosed, RebootAfterShutdown) : 0;
   }
 
   internal static unsafe int DsCopyFile(
@@ -236,18 +236,18 @@ internal partial class Module1
     int num = 0;
     void* hObject = (void*) null;
     if (DisableWow64Redirection != 0)
-      hObject = Module1.DsDisableWow64Redirection();
+      hObject = SolFSEngine.DsDisableWow64Redirection();
     if (FailIfExists == 0)
     {
-      uint fileAttributesW = Module1.GetFileAttributesW(NewFileName);
+      uint fileAttributesW = SolFSEngine.GetFileAttributesW(NewFileName);
       if (fileAttributesW != uint.MaxValue)
-        Module1.SetFileAttributesW(NewFileName, fileAttributesW & 4294967294U);
+        SolFSEngine.SetFileAttributesW(NewFileName, fileAttributesW & 4294967294U);
     }
-    num = Module1.CopyFileW(ExistingFileName, NewFileName, FailIfExists) != 0 ? 1 : num;
-    uint lastError = Module1.GetLastError();
+    num = SolFSEngine.CopyFileW(ExistingFileName, NewFileName, FailIfExists) != 0 ? 1 : num;
+    uint lastError = SolFSEngine.GetLastError();
     if (DisableWow64Redirection != 0)
-      Module1.DsRevertWow64Redirection(hObject);
-    Module1.SetLastError(lastError);
+      SolFSEngine.DsRevertWow64Redirection(hObject);
+    SolFSEngine.SetLastError(lastError);
     return num;
   }
 
@@ -260,12 +260,12 @@ internal partial class Module1
     int num = 0;
     void* hObject = (void*) null;
     if (DisableWow64Redirection != 0)
-      hObject = Module1.DsDisableWow64Redirection();
-    num = Module1.MoveFileExW(ExistingFileName, NewFileName, Flags) != 0 ? 1 : num;
-    uint lastError = Module1.GetLastError();
+      hObject = SolFSEngine.DsDisableWow64Redirection();
+    num = SolFSEngine.MoveFileExW(ExistingFileName, NewFileName, Flags) != 0 ? 1 : num;
+    uint lastError = SolFSEngine.GetLastError();
     if (DisableWow64Redirection != 0)
-      Module1.DsRevertWow64Redirection(hObject);
-    Module1.SetLastError(lastError);
+      SolFSEngine.DsRevertWow64Redirection(hObject);
+    SolFSEngine.SetLastError(lastError);
     return num;
   }
 
@@ -274,23 +274,23 @@ internal partial class Module1
     int num = 0;
     void* hObject = (void*) null;
     if (DisableWow64Redirection != 0)
-      hObject = Module1.DsDisableWow64Redirection();
-    uint fileAttributesW = Module1.GetFileAttributesW(FileName);
+      hObject = SolFSEngine.DsDisableWow64Redirection();
+    uint fileAttributesW = SolFSEngine.GetFileAttributesW(FileName);
     if (fileAttributesW != uint.MaxValue)
-      Module1.SetFileAttributesW(FileName, fileAttributesW & 4294967294U);
-    if (Module1.DeleteFileW(FileName) == 0) {
+      SolFSEngine.SetFileAttributesW(FileName, fileAttributesW & 4294967294U);
+    if (SolFSEngine.DeleteFileW(FileName) == 0) {
       // When the delete fails, the file is opened with delete-on-close (0x04000000), which lets it
       // be removed once other handles close. The result still reports failure.
-      void* hFile = Module1.CreateFileW(FileName, 2147483904U, 4U, null, 3U, 67108864U, null);
+      void* hFile = SolFSEngine.CreateFileW(FileName, 2147483904U, 4U, null, 3U, 67108864U, null);
       if ((IntPtr) hFile != new IntPtr(-1))
-        Module1.CloseHandle(hFile);
+        SolFSEngine.CloseHandle(hFile);
     }
     else
       num = 1;
-    uint lastError = Module1.GetLastError();
+    uint lastError = SolFSEngine.GetLastError();
     if (DisableWow64Redirection != 0)
-      Module1.DsRevertWow64Redirection(hObject);
-    Module1.SetLastError(lastError);
+      SolFSEngine.DsRevertWow64Redirection(hObject);
+    SolFSEngine.SetLastError(lastError);
     return num;
   }
 
@@ -300,17 +300,17 @@ internal partial class Module1
     int result = 0;
     void* hObject = (void*) null;
     if (DisableWow64Redirection != 0)
-      hObject = Module1.DsDisableWow64Redirection();
-    if ((fileAttributesW = Module1.GetFileAttributesW(FileName)) != uint.MaxValue && ((int) fileAttributesW & 16) == 0)
+      hObject = SolFSEngine.DsDisableWow64Redirection();
+    if ((fileAttributesW = SolFSEngine.GetFileAttributesW(FileName)) != uint.MaxValue && ((int) fileAttributesW & 16) == 0)
     {
       result = 1;
       // On success the last error is cleared, so the caller sees 0 instead of an earlier code.
-      Module1.SetLastError(0U);
+      SolFSEngine.SetLastError(0U);
     }
-    uint lastError = Module1.GetLastError();
+    uint lastError = SolFSEngine.GetLastError();
     if (DisableWow64Redirection != 0)
-      Module1.DsRevertWow64Redirection(hObject);
-    Module1.SetLastError(lastError);
+      SolFSEngine.DsRevertWow64Redirection(hObject);
+    SolFSEngine.SetLastError(lastError);
     return result;
   }
 
@@ -320,16 +320,16 @@ internal partial class Module1
     int result = 0;
     void* hObject = (void*) null;
     if (DisableWow64Redirection != 0)
-      hObject = Module1.DsDisableWow64Redirection();
-    if ((fileAttributesW = Module1.GetFileAttributesW(FileName)) != uint.MaxValue && ((int) fileAttributesW & 16) != 0)
+      hObject = SolFSEngine.DsDisableWow64Redirection();
+    if ((fileAttributesW = SolFSEngine.GetFileAttributesW(FileName)) != uint.MaxValue && ((int) fileAttributesW & 16) != 0)
     {
       result = 1;
-      Module1.SetLastError(0U);
+      SolFSEngine.SetLastError(0U);
     }
-    uint lastError = Module1.GetLastError();
+    uint lastError = SolFSEngine.GetLastError();
     if (DisableWow64Redirection != 0)
-      Module1.DsRevertWow64Redirection(hObject);
-    Module1.SetLastError(lastError);
+      SolFSEngine.DsRevertWow64Redirection(hObject);
+    SolFSEngine.SetLastError(lastError);
     return result;
   }
 
@@ -356,7 +356,7 @@ internal partial class Module1
     char* found = Str - 1;
     while (true)
     {
-      found = Module1.aoh(found + 1, StrSearch);
+      found = SolFSEngine.aoh(found + 1, StrSearch);
       if (found == null)
         return null;
       uint position = (uint) (found - Str);
@@ -443,7 +443,7 @@ internal partial class Module1
           maskChar = *mask;
           if (maskChar != '\0' && CaseSensitive == 0)
           {
-            if (Module1.DsWideStrNCmpI(mask, name, 1U) == 0)
+            if (SolFSEngine.DsWideStrNCmpI(mask, name, 1U) == 0)
               break;
           }
           else if (*name == maskChar)
@@ -453,7 +453,7 @@ internal partial class Module1
         start = name;
         continue;
       }
-      bool matches = CaseSensitive != 0 ? maskChar == nameChar : Module1.DsWideStrNCmpI(mask, name, 1U) == 0;
+      bool matches = CaseSensitive != 0 ? maskChar == nameChar : SolFSEngine.DsWideStrNCmpI(mask, name, 1U) == 0;
       if (matches)
       {
         ++mask;
@@ -478,17 +478,17 @@ internal partial class Module1
 
   internal static uint NtStatusToWinError(int Status)
   {
-    return Module1.LsaNtStatusToWinError(Status);
+    return SolFSEngine.LsaNtStatusToWinError(Status);
   }
 
   internal static unsafe int StorLibCreateSymLinkSimple(uint StorageId, char* LinkName)
   {
-    return Module1.StorLibCreateSymLink(StorageId, LinkName, 0, null);
+    return SolFSEngine.StorLibCreateSymLink(StorageId, LinkName, 0, null);
   }
 
   internal static unsafe int StorLibGetSymLinksCountFull(uint StorageId, uint* Count)
   {
-    return Module1.StorLibGetSymLinksCountEx(StorageId, null, Count);
+    return SolFSEngine.StorLibGetSymLinksCountEx(StorageId, null, Count);
   }
 
   internal static unsafe int StorLibDeleteSymLinkFull(
@@ -499,7 +499,7 @@ internal partial class Module1
   {
     // Bit 28 of Flags is passed to the driver as a separate 0 or 1 argument.
     int Flags1 = (int) Flags >> 28 & 1;
-    return Module1.StorLibDeleteSymLinkEx(StorageId, LinkName, Flags1, AuthenticationId);
+    return SolFSEngine.StorLibDeleteSymLinkEx(StorageId, LinkName, Flags1, AuthenticationId);
   }
 
   internal static unsafe int StorLibGetFreeDriveLetter(char* DriveLetter)
@@ -507,7 +507,7 @@ internal partial class Module1
     int result = 0;
     *(DriveLetter + 1) = ':';
     *(DriveLetter + 2) = '\0';
-    uint logicalDrives = Module1.GetLogicalDrives();
+    uint logicalDrives = SolFSEngine.GetLogicalDrives();
     // The search starts at index 3 (D:) and skips A: to C:. The buffer must hold at least 3
     // characters and gets ":" and a terminator even when no letter is free.
     for (int index = 3; index < 26; ++index)
@@ -572,12 +572,12 @@ internal partial class Module1
 
   internal static unsafe int StorLibAddProcessToOwnerGroup(uint StorageId, char* FileName)
   {
-    return Module1.StorLibAddRemoveProcessOwnerGroup(StorageId, FileName, 1);
+    return SolFSEngine.StorLibAddRemoveProcessOwnerGroup(StorageId, FileName, 1);
   }
 
   internal static unsafe int StorLibRemoveProcessFromOwnerGroup(uint StorageId, char* FileName)
   {
-    return Module1.StorLibAddRemoveProcessOwnerGroup(StorageId, FileName, 0);
+    return SolFSEngine.StorLibAddRemoveProcessOwnerGroup(StorageId, FileName, 0);
   }
 
   /// <summary>
@@ -647,9 +647,9 @@ internal partial class Module1
   internal static unsafe int StorageInitialize(byte* ProgramName)
   {
     int result = 0;
-    if (Module1.KSolDiskInitialize((sbyte*) ProgramName) == 0)
-      result = (int) Module1.GetLastError();
-    return Module1.ConvertIOResult(result);
+    if (SolFSEngine.KSolDiskInitialize((sbyte*) ProgramName) == 0)
+      result = (int) SolFSEngine.GetLastError();
+    return SolFSEngine.ConvertIOResult(result);
   }
 
   /// <summary>
@@ -676,7 +676,7 @@ internal partial class Module1
       else
         result = 87;
     }
-    return Module1.ConvertIOResult(result);
+    return SolFSEngine.ConvertIOResult(result);
   }
 
   /// <summary>
@@ -702,9 +702,9 @@ internal partial class Module1
     return ((double) *(uint*) ((byte*) pftValue + 4) * 4294967296.0 + (double) *(uint*) pftValue) / 864000000000.0 - 109205.0;
   }
 
-  internal static int StorageInit() => Module1.ConvertIOResult(0);
+  internal static int StorageInit() => SolFSEngine.ConvertIOResult(0);
 
-  internal static int StorageDone() => Module1.ConvertIOResult(0);
+  internal static int StorageDone() => SolFSEngine.ConvertIOResult(0);
 
   /// <summary>
   /// The version value packs major 3 into the high word.
@@ -719,16 +719,16 @@ internal partial class Module1
   {
     StorageStruct* Storage;
     int num;
-    if ((Storage = Module1.TStorageCreate()) == null)
+    if ((Storage = SolFSEngine.TStorageCreate()) == null)
     {
       num = -19;
     }
     else
     {
-      num = Module1.TStorageIsValidStorage(Storage, FileName, false, 0U, (bool*) null, (uint*) null, (uint*) null, (char*) null, 0U);
-      Module1.TStorageDestroy(Storage);
+      num = SolFSEngine.TStorageIsValidStorage(Storage, FileName, false, 0U, (bool*) null, (uint*) null, (uint*) null, (char*) null, 0U);
+      SolFSEngine.TStorageDestroy(Storage);
     }
-    return Module1.ConvertIOResult(num);
+    return SolFSEngine.ConvertIOResult(num);
   }
 
   internal static unsafe int StorageIsValidStorageEx(
@@ -749,17 +749,17 @@ internal partial class Module1
     }
     else
     {
-      if ((Storage = Module1.TStorageCreate()) == null)
+      if ((Storage = SolFSEngine.TStorageCreate()) == null)
       {
         num = -19;
       }
       else
       {
-        num = Module1.TStorageIsValidStorage(Storage, FileName, false, 0U, Corrupted, StorageID, PageSize, LogoBuffer, LogoBufferSize);
-        Module1.TStorageDestroy(Storage);
+        num = SolFSEngine.TStorageIsValidStorage(Storage, FileName, false, 0U, Corrupted, StorageID, PageSize, LogoBuffer, LogoBufferSize);
+        SolFSEngine.TStorageDestroy(Storage);
       }
     }
-    return Module1.ConvertIOResult(num);
+    return SolFSEngine.ConvertIOResult(num);
   }
 
   /// <summary>
@@ -774,13 +774,13 @@ internal partial class Module1
     uint num1 = (uint) *(int*) ((byte*) Storage + 64);
     if (num1 != 0U)
     {
-      Module1.free((void*) num1);
+      SolFSEngine.free((void*) num1);
       *(int*) ((byte*) Storage + 64) = 0;
     }
     uint num2 = (uint) *(int*) ((byte*) Storage + 76);
     if (num2 != 0U)
     {
-      Module1.free((void*) num2);
+      SolFSEngine.free((void*) num2);
       *(int*) ((byte*) Storage + 76) = 0;
     }
     if (*(int*) ((byte*) Storage + 8) == 1)
@@ -788,13 +788,13 @@ internal partial class Module1
       uint num3 = (uint) *(int*) ((byte*) Storage + 16);
       if (num3 != 0U)
       {
-        Module1.free((void*) num3);
+        SolFSEngine.free((void*) num3);
         *(int*) ((byte*) Storage + 16) = 0;
       }
     }
     if (!Free)
       return;
-    Module1.free((void*) Storage);
+    SolFSEngine.free((void*) Storage);
   }
 
   internal static unsafe int StorageInstall(
@@ -808,9 +808,9 @@ internal partial class Module1
     int result = 0;
     // The disk layer is initialised only after the install succeeds. Either failure is reported
     // through the last Win32 error.
-    if (Module1.KSolFSInstall(CabFileName, (sbyte*) ProgramName, PathToInstall, SupportPnP ? 1 : 0, ModulesToInstall, RebootNeeded) == 0 || Module1.KSolDiskInitialize((sbyte*) ProgramName) == 0)
-      result = (int) Module1.GetLastError();
-    return Module1.ConvertIOResult(result);
+    if (SolFSEngine.KSolFSInstall(CabFileName, (sbyte*) ProgramName, PathToInstall, SupportPnP ? 1 : 0, ModulesToInstall, RebootNeeded) == 0 || SolFSEngine.KSolDiskInitialize((sbyte*) ProgramName) == 0)
+      result = (int) SolFSEngine.GetLastError();
+    return SolFSEngine.ConvertIOResult(result);
   }
 
   internal static unsafe int StorageUninstall(
@@ -820,9 +820,9 @@ internal partial class Module1
     uint* RebootNeeded)
   {
     int result = 0;
-    if (Module1.KSolFSUninstall(CabFileName, (sbyte*) ProgramName, PathToInstall, RebootNeeded) == 0)
-      result = (int) Module1.GetLastError();
-    return Module1.ConvertIOResult(result);
+    if (SolFSEngine.KSolFSUninstall(CabFileName, (sbyte*) ProgramName, PathToInstall, RebootNeeded) == 0)
+      result = (int) SolFSEngine.GetLastError();
+    return SolFSEngine.ConvertIOResult(result);
   }
 
   /// <summary>
@@ -845,10 +845,10 @@ internal partial class Module1
       if (*(int*)StorageHandle != 1399604851)
         num1 = 87;
     }
-    int IOResult = Module1.ConvertIOResult(num1);
+    int IOResult = SolFSEngine.ConvertIOResult(num1);
     if (IOResult == 0)
       *(bool*) ((byte*) Storage + 69) = ForceUnmount;
-    return Module1.ConvertIOResult(IOResult);
+    return SolFSEngine.ConvertIOResult(IOResult);
   }
 
   internal static unsafe int StorageSetDestroyStorageOnProcessTerminated(
@@ -872,12 +872,12 @@ internal partial class Module1
       else
         result1 = 87;
     }
-    int IOResult = Module1.ConvertIOResult(result1);
+    int IOResult = SolFSEngine.ConvertIOResult(result1);
     // When the byte at offset 60 is set, the call is skipped and the result stays 0. The driver is
     // called only for storages where that byte is zero, using the id stored at offset 56.
-    if (IOResult == 0 && *((byte*) Storage + 60) == (byte) 0 && Module1.KSolDiskSetDestroyStorageOnProcessTerminated((uint) *(int*) ((byte*) Storage + 56), Value ? 1 : 0) == 0)
-      IOResult = (int) Module1.GetLastError();
-    return Module1.ConvertIOResult(IOResult);
+    if (IOResult == 0 && *((byte*) Storage + 60) == (byte) 0 && SolFSEngine.KSolDiskSetDestroyStorageOnProcessTerminated((uint) *(int*) ((byte*) Storage + 56), Value ? 1 : 0) == 0)
+      IOResult = (int) SolFSEngine.GetLastError();
+    return SolFSEngine.ConvertIOResult(IOResult);
   }
 
   internal static int StorageSetUseSystemCache(
@@ -907,10 +907,10 @@ internal partial class Module1
       else
         num1 = 87;
     }
-    int IOResult = Module1.ConvertIOResult(num1);
-    if (IOResult == 0 && Module1.KSolFSEnableSystemCaching(*(int*) ((byte*) Storage + 64), UseSystemCache ? 1 : 0) == 0)
-      IOResult = (int) Module1.GetLastError();
-    return Module1.ConvertIOResult(IOResult);
+    int IOResult = SolFSEngine.ConvertIOResult(num1);
+    if (IOResult == 0 && SolFSEngine.KSolFSEnableSystemCaching(*(int*) ((byte*) Storage + 64), UseSystemCache ? 1 : 0) == 0)
+      IOResult = (int) SolFSEngine.GetLastError();
+    return SolFSEngine.ConvertIOResult(IOResult);
   }
 
   internal static unsafe int StorageGetMountingPointCount(void* StorageHandle, uint* MountingPointCount)
@@ -932,17 +932,17 @@ internal partial class Module1
       else
         result1 = 87;
     }
-    int IOResult = Module1.ConvertIOResult(result1);
+    int IOResult = SolFSEngine.ConvertIOResult(result1);
     if (IOResult == 0)
     {
       // When the byte at offset 60 is set, exactly one mounting point is reported and the driver
       // is not asked for a count.
       if (*((byte*) Storage + 60) != (byte) 0)
         *(int*) MountingPointCount = 1;
-      else if (Module1.KSolDiskGetSymLinksCount((uint) *(int*) ((byte*) Storage + 56), MountingPointCount) == 0)
-        IOResult = (int) Module1.GetLastError();
+      else if (SolFSEngine.KSolDiskGetSymLinksCount((uint) *(int*) ((byte*) Storage + 56), MountingPointCount) == 0)
+        IOResult = (int) SolFSEngine.GetLastError();
     }
-    return Module1.ConvertIOResult(IOResult);
+    return SolFSEngine.ConvertIOResult(IOResult);
   }
 
   internal static unsafe int StorageAddMountingPoint(
@@ -968,17 +968,17 @@ internal partial class Module1
       else
         result1 = 87;
     }
-    int IOResult = Module1.ConvertIOResult(result1);
+    int IOResult = SolFSEngine.ConvertIOResult(result1);
     if (IOResult == 0)
     {
       // Storages with the byte at offset 60 set cannot take extra mounting points, so the method
       // rejects the request with -24, which maps to invalid parameter.
       if (*((byte*) Storage + 60) != (byte) 0)
         IOResult = -24;
-      else if (Module1.KSolDiskCreateSymLink((uint) *(int*) ((byte*) Storage + 56), Flags, (_LUID*) AuthenticationId, MountingPoint) == 0)
-        IOResult = (int) Module1.GetLastError();
+      else if (SolFSEngine.KSolDiskCreateSymLink((uint) *(int*) ((byte*) Storage + 56), Flags, (_LUID*) AuthenticationId, MountingPoint) == 0)
+        IOResult = (int) SolFSEngine.GetLastError();
     }
-    return Module1.ConvertIOResult(IOResult);
+    return SolFSEngine.ConvertIOResult(IOResult);
   }
 
   internal static unsafe int StorageDeleteMountingPoint(
@@ -1004,19 +1004,19 @@ internal partial class Module1
       else
         result1 = 87;
     }
-    int IOResult = Module1.ConvertIOResult(result1);
+    int IOResult = SolFSEngine.ConvertIOResult(result1);
     if (IOResult == 0)
     {
       // After the driver removes the link, UpdateDeviceName is called, and its result replaces the
       // success code.
       if (*((byte*) Storage + 60) != (byte) 0)
         IOResult = -24;
-      else if (Module1.KSolDiskDeleteSymLink((uint) *(int*) ((byte*) Storage + 56), Flags, (_LUID*) AuthenticationId, MountingPoint) != 0)
-        IOResult = Module1.UpdateDeviceName(Storage);
+      else if (SolFSEngine.KSolDiskDeleteSymLink((uint) *(int*) ((byte*) Storage + 56), Flags, (_LUID*) AuthenticationId, MountingPoint) != 0)
+        IOResult = SolFSEngine.UpdateDeviceName(Storage);
       else
-        IOResult = (int) Module1.GetLastError();
+        IOResult = (int) SolFSEngine.GetLastError();
     }
-    return Module1.ConvertIOResult(IOResult);
+    return SolFSEngine.ConvertIOResult(IOResult);
   }
 
   /// <summary>
@@ -1039,27 +1039,27 @@ internal partial class Module1
       if (*(int*)StorageHandle != 1399604851)
         num = 87;
     }
-    int IOResult1 = Module1.ConvertIOResult(num);
+    int IOResult1 = SolFSEngine.ConvertIOResult(num);
     if (IOResult1 == 0)
     {
       if (*((byte*) Storage + 68) != (byte)0)
       {
-        if (Module1.KSolFSEnableProcessRestriction(*(int*) ((byte*) Storage + 64), RestrictionsEnabled ? 1 : 0, RestrictionsEnabled ? 1 : 0) == 0)
-          IOResult1 = (int) Module1.GetLastError();
+        if (SolFSEngine.KSolFSEnableProcessRestriction(*(int*) ((byte*) Storage + 64), RestrictionsEnabled ? 1 : 0, RestrictionsEnabled ? 1 : 0) == 0)
+          IOResult1 = (int) SolFSEngine.GetLastError();
         // If the first request fails with access denied (5) while enabling restrictions, it is
         // retried with the third argument set to 0. The flag is stored only if that second attempt
         // succeeds.
         if (RestrictionsEnabled && IOResult1 == 5)
         {
           IOResult1 = 0;
-          if (Module1.KSolFSEnableProcessRestriction(*(int*) ((byte*) Storage + 64), RestrictionsEnabled ? 1 : 0, 0) == 0)
-            IOResult1 = (int) Module1.GetLastError();
+          if (SolFSEngine.KSolFSEnableProcessRestriction(*(int*) ((byte*) Storage + 64), RestrictionsEnabled ? 1 : 0, 0) == 0)
+            IOResult1 = (int) SolFSEngine.GetLastError();
         }
       }
       if (IOResult1 == 0)
         *(bool*) ((byte*) Storage + 72) = RestrictionsEnabled;
     }
-    return Module1.ConvertIOResult(IOResult1);
+    return SolFSEngine.ConvertIOResult(IOResult1);
   }
 
   internal static unsafe int StorageClearProcessRestrictionStruct(StorageProcessRestrictionStruct* ProcessRestriction)
@@ -1071,10 +1071,10 @@ internal partial class Module1
       uint num = (uint) *(int*) ((byte*) ProcessRestriction + 16);
       if (num != 0U)
       {
-        Module1.free((void*) num);
+        SolFSEngine.free((void*) num);
         *(int*) ((byte*) ProcessRestriction + 16) = 0;
       }
     }
-    return Module1.ConvertIOResult(0);
+    return SolFSEngine.ConvertIOResult(0);
   }
 }

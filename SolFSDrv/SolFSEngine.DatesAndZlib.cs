@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-internal partial class Module1
+internal partial class SolFSEngine
 {
     internal static double cos(double _X)
     {

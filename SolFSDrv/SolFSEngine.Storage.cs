@@ -5,7 +5,7 @@ using System.Security;
 using System.Threading;
 
 
-internal partial class Module1
+internal partial class SolFSEngine
 {
     [DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static void* malloc(uint p0);

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-internal partial class Module1
+internal partial class SolFSEngine
 {
 	/// <summary>
 	/// Validates the handle, then picks the driver call by two fields of the rule: the int at
@@ -9,10 +9,10 @@ internal partial class Module1
 	/// name (2). Any other value in either field, or a zero at offset 16, gives -24 without calling
 	/// the driver.
 	/// </summary>
-	internal static unsafe int StorageAddProcessRestriction(void* StorageHandle, Module1.StorageProcessRestrictionStruct* ProcessRestriction)
+	internal static unsafe int StorageAddProcessRestriction(void* StorageHandle, SolFSEngine.StorageProcessRestrictionStruct* ProcessRestriction)
 	{
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		int error = 0;
 		if (StorageHandle == null)
 		{
@@ -20,7 +20,7 @@ internal partial class Module1
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			// A handle is accepted only if its first int matches this tag value. Any other value,
 			// like a null handle, is reported as 87.
 			if (*(int*)StorageHandle == 1399604851)
@@ -39,7 +39,7 @@ internal partial class Module1
 		}
 		// The validation error goes through ConvertIOResult before it is tested. Only a zero
 		// result lets the driver call run, so any error mapping must keep success as zero.
-		result = Module1.ConvertIOResult(error);
+		result = SolFSEngine.ConvertIOResult(error);
 		if (result == 0)
 		{
 			uint accessType = (uint)(*(int*)ProcessRestriction);
@@ -53,9 +53,9 @@ internal partial class Module1
 					{
 						result = -24;
 					}
-					else if (Module1.KSolFSAddAccessGrantedProcessById(*(int*)((byte*)storage + 64), processId, *((byte*)ProcessRestriction + 8), (uint)(*(int*)((byte*)ProcessRestriction + 4))) == 0)
+					else if (SolFSEngine.KSolFSAddAccessGrantedProcessById(*(int*)((byte*)storage + 64), processId, *((byte*)ProcessRestriction + 8), (uint)(*(int*)((byte*)ProcessRestriction + 4))) == 0)
 					{
-						result = (int)Module1.GetLastError();
+						result = (int)SolFSEngine.GetLastError();
 					}
 				}
 				else if (processType == 2U)
@@ -65,9 +65,9 @@ internal partial class Module1
 					{
 						result = -24;
 					}
-					else if (Module1.KSolFSAddAccessGrantedProcessByName(*(int*)((byte*)storage + 64), processName, *((byte*)ProcessRestriction + 8), (uint)(*(int*)((byte*)ProcessRestriction + 4))) == 0)
+					else if (SolFSEngine.KSolFSAddAccessGrantedProcessByName(*(int*)((byte*)storage + 64), processName, *((byte*)ProcessRestriction + 8), (uint)(*(int*)((byte*)ProcessRestriction + 4))) == 0)
 					{
-						result = (int)Module1.GetLastError();
+						result = (int)SolFSEngine.GetLastError();
 					}
 				}
 				else
@@ -84,9 +84,9 @@ internal partial class Module1
 					{
 						result = -24;
 					}
-					else if (Module1.KSolFSAddAccessDeniedProcessById(*(int*)((byte*)storage + 64), processId, *((byte*)ProcessRestriction + 8), (uint)(*(int*)((byte*)ProcessRestriction + 4))) == 0)
+					else if (SolFSEngine.KSolFSAddAccessDeniedProcessById(*(int*)((byte*)storage + 64), processId, *((byte*)ProcessRestriction + 8), (uint)(*(int*)((byte*)ProcessRestriction + 4))) == 0)
 					{
-						result = (int)Module1.GetLastError();
+						result = (int)SolFSEngine.GetLastError();
 					}
 				}
 				else if (processType == 2U)
@@ -96,9 +96,9 @@ internal partial class Module1
 					{
 						result = -24;
 					}
-					else if (Module1.KSolFSAddAccessDeniedProcessByName(*(int*)((byte*)storage + 64), processName, *((byte*)ProcessRestriction + 8), (uint)(*(int*)((byte*)ProcessRestriction + 4))) == 0)
+					else if (SolFSEngine.KSolFSAddAccessDeniedProcessByName(*(int*)((byte*)storage + 64), processName, *((byte*)ProcessRestriction + 8), (uint)(*(int*)((byte*)ProcessRestriction + 4))) == 0)
 					{
-						result = (int)Module1.GetLastError();
+						result = (int)SolFSEngine.GetLastError();
 					}
 				}
 				else
@@ -113,17 +113,17 @@ internal partial class Module1
 		}
 		// Both validation errors and driver errors pass through ConvertIOResult again here, so the
 		// mapping must return the same value for a code that is already converted.
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	/// <summary>
 	/// Mirrors StorageAddProcessRestriction field for field. Removal passes only the id or name
 	/// value, and the fields at offsets 4 and 8 are ignored.
 	/// </summary>
-	internal static unsafe int StorageDeleteProcessRestriction(void* StorageHandle, Module1.StorageProcessRestrictionStruct* ProcessRestriction)
+	internal static unsafe int StorageDeleteProcessRestriction(void* StorageHandle, SolFSEngine.StorageProcessRestrictionStruct* ProcessRestriction)
 	{
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		int error = 0;
 		if (StorageHandle == null)
 		{
@@ -131,7 +131,7 @@ internal partial class Module1
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -144,7 +144,7 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
+		result = SolFSEngine.ConvertIOResult(error);
 		if (result == 0)
 		{
 			uint accessType = (uint)(*(int*)ProcessRestriction);
@@ -158,9 +158,9 @@ internal partial class Module1
 					{
 						result = -24;
 					}
-					else if (Module1.KSolFSRemoveAccessGrantedProcessById(*(int*)((byte*)storage + 64), processId) == 0)
+					else if (SolFSEngine.KSolFSRemoveAccessGrantedProcessById(*(int*)((byte*)storage + 64), processId) == 0)
 					{
-						result = (int)Module1.GetLastError();
+						result = (int)SolFSEngine.GetLastError();
 					}
 				}
 				else if (processType == 2U)
@@ -170,9 +170,9 @@ internal partial class Module1
 					{
 						result = -24;
 					}
-					else if (Module1.KSolFSRemoveAccessGrantedProcessByName(*(int*)((byte*)storage + 64), processName) == 0)
+					else if (SolFSEngine.KSolFSRemoveAccessGrantedProcessByName(*(int*)((byte*)storage + 64), processName) == 0)
 					{
-						result = (int)Module1.GetLastError();
+						result = (int)SolFSEngine.GetLastError();
 					}
 				}
 				else
@@ -189,9 +189,9 @@ internal partial class Module1
 					{
 						result = -24;
 					}
-					else if (Module1.KSolFSRemoveAccessDeniedProcessById(*(int*)((byte*)storage + 64), processId) == 0)
+					else if (SolFSEngine.KSolFSRemoveAccessDeniedProcessById(*(int*)((byte*)storage + 64), processId) == 0)
 					{
-						result = (int)Module1.GetLastError();
+						result = (int)SolFSEngine.GetLastError();
 					}
 				}
 				else if (processType == 2U)
@@ -201,9 +201,9 @@ internal partial class Module1
 					{
 						result = -24;
 					}
-					else if (Module1.KSolFSRemoveAccessDeniedProcessByName(*(int*)((byte*)storage + 64), processName) == 0)
+					else if (SolFSEngine.KSolFSRemoveAccessDeniedProcessByName(*(int*)((byte*)storage + 64), processName) == 0)
 					{
-						result = (int)Module1.GetLastError();
+						result = (int)SolFSEngine.GetLastError();
 					}
 				}
 				else
@@ -216,7 +216,7 @@ internal partial class Module1
 				result = -24;
 			}
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	/// <summary>
@@ -225,34 +225,34 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int StorageGetCallbackTimeout(uint* Value)
 	{
-		*Value = (uint)Module1.g_CallbackTimeout;
+		*Value = (uint)SolFSEngine.g_CallbackTimeout;
 		return 0;
 	}
 
 	internal static int StorageSetCallbackTimeout(uint Value)
 	{
-		Module1.g_CallbackTimeout = Value;
+		SolFSEngine.g_CallbackTimeout = Value;
 		return 0;
 	}
 
 	internal static unsafe int StorageGetDiskProperties(uint* Type, uint* Characteristics)
 	{
-		*Type = (uint)Module1.g_DiskType;
-		*Characteristics = (uint)Module1.g_DiskCharacteristics;
+		*Type = (uint)SolFSEngine.g_DiskType;
+		*Characteristics = (uint)SolFSEngine.g_DiskCharacteristics;
 		return 0;
 	}
 
 	internal static int StorageSetDiskProperties(uint Type, uint Characteristics)
 	{
-		Module1.g_DiskType = (int)Type;
-		Module1.g_DiskCharacteristics = Characteristics;
+		SolFSEngine.g_DiskType = (int)Type;
+		SolFSEngine.g_DiskCharacteristics = Characteristics;
 		return 0;
 	}
 
 	internal static unsafe int StorageIsIconInstalled(char* IconId, bool* Installed)
 	{
 		int installed;
-		if (Module1.KSolDiskIconInstalled(IconId) == 0)
+		if (SolFSEngine.KSolDiskIconInstalled(IconId) == 0)
 		{
 			installed = 0;
 		}
@@ -261,7 +261,7 @@ internal partial class Module1
 			installed = 1;
 		}
 		*(sbyte*)Installed = (sbyte)installed;
-		return Module1.ConvertIOResult(0);
+		return SolFSEngine.ConvertIOResult(0);
 	}
 
 	/// <summary>
@@ -272,14 +272,14 @@ internal partial class Module1
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -292,26 +292,26 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolDiskSetIcon((uint)(*(int*)((byte*)storage + 56)), IconId) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolDiskSetIcon((uint)(*(int*)((byte*)storage + 56)), IconId) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageResetIcon(void* StorageHandle)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -324,12 +324,12 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolDiskResetIcon((uint)(*(int*)((byte*)storage + 56))) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolDiskResetIcon((uint)(*(int*)((byte*)storage + 56))) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	/// <summary>
@@ -340,7 +340,7 @@ internal partial class Module1
 	{
 		int result = 0;
 		int formatted;
-		if (Module1.KSolFSIsSolFSVolume(VolumePath) == 0)
+		if (SolFSEngine.KSolFSIsSolFSVolume(VolumePath) == 0)
 		{
 			formatted = 0;
 		}
@@ -350,9 +350,9 @@ internal partial class Module1
 		}
 		byte isFormatted = (byte)formatted;
 		*(byte*)SolFSFormatted = isFormatted;
-		if (isFormatted != 0 && Module1.KSolFSGetEncryption(VolumePath, Encryption) == 0)
+		if (isFormatted != 0 && SolFSEngine.KSolFSGetEncryption(VolumePath, Encryption) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 			// Error 5 from the encryption query is treated as success and reports encryption as 0,
 			// so a formatted volume whose encryption cannot be read is not a failure.
 			if (result == 5)
@@ -361,7 +361,7 @@ internal partial class Module1
 				*Encryption = 0U;
 			}
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	/// <summary>
@@ -373,25 +373,25 @@ internal partial class Module1
 		*(sbyte*)PhysicalVolume = 0;
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle != 1399604851)
 			{
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
+		result = SolFSEngine.ConvertIOResult(error);
 		if (result == 0)
 		{
 			*(byte*)PhysicalVolume = *((byte*)storage + 60);
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	/// <summary>
@@ -401,7 +401,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int StorageEjectVolume(void* StorageHandle)
 	{
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		int result;
 		int error = 0;
 		if (StorageHandle == null)
@@ -410,53 +410,53 @@ internal partial class Module1
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle != 1399604851)
 			{
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
+		result = SolFSEngine.ConvertIOResult(error);
 		if (result == 0)
 		{
 			if (*((byte*)storage + 60) != 0)
 			{
-				if (Module1.KSolFSCloseVolume(*(int*)((byte*)storage + 64), *((byte*)storage + 69)) == 0)
+				if (SolFSEngine.KSolFSCloseVolume(*(int*)((byte*)storage + 64), *((byte*)storage + 69)) == 0)
 				{
-					result = (int)Module1.GetLastError();
+					result = (int)SolFSEngine.GetLastError();
 					// GetLastError can be zero even though the call reported failure. In that case
 					// execution continues to the next step instead of returning.
 					if (result != 0)
 					{
-						return Module1.ConvertIOResult(result);
+						return SolFSEngine.ConvertIOResult(result);
 					}
 				}
-				if (Module1.KSolFSEjectVolume(*(int*)((byte*)storage + 64)) == 0)
+				if (SolFSEngine.KSolFSEjectVolume(*(int*)((byte*)storage + 64)) == 0)
 				{
-					result = (int)Module1.GetLastError();
+					result = (int)SolFSEngine.GetLastError();
 					if (result != 0)
 					{
-						return Module1.ConvertIOResult(result);
+						return SolFSEngine.ConvertIOResult(result);
 					}
 				}
-				Module1.FreeStorage((void*)storage, true);
+				SolFSEngine.FreeStorage((void*)storage, true);
 			}
 			else
 			{
 				result = -24;
 			}
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe void KEncryptionExit(void* UserContext)
 	{
-		Module1.free(UserContext);
+		SolFSEngine.free(UserContext);
 	}
 
 	internal static unsafe void KCompressionExit(void* UserContext)
 	{
-		Module1.free(UserContext);
+		SolFSEngine.free(UserContext);
 	}
 
 	/// <summary>
@@ -467,7 +467,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int StorageClose(void* StorageHandle)
 	{
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		int result;
 		int error = 0;
 		if (StorageHandle == null)
@@ -476,64 +476,64 @@ internal partial class Module1
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle != 1399604851)
 			{
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
+		result = SolFSEngine.ConvertIOResult(error);
 		if (result == 0)
 		{
 			if (*((byte*)storage + 60) != 0)
 			{
-				if (Module1.KSolFSCloseVolume(*(int*)((byte*)storage + 64), *((byte*)storage + 69)) == 0)
+				if (SolFSEngine.KSolFSCloseVolume(*(int*)((byte*)storage + 64), *((byte*)storage + 69)) == 0)
 				{
-					result = (int)Module1.GetLastError();
+					result = (int)SolFSEngine.GetLastError();
 				}
 			}
 			else
 			{
 				// Every mount must be gone before the media is removed. A failure here returns at
 				// once and leaves the storage intact.
-				result = Module1.InternalUnmountAll((uint)(*(int*)((byte*)storage + 56)));
+				result = SolFSEngine.InternalUnmountAll((uint)(*(int*)((byte*)storage + 56)));
 				if (result != 0)
 				{
-					return Module1.ConvertIOResult(result);
+					return SolFSEngine.ConvertIOResult(result);
 				}
-				if (Module1.KSolDiskRemoveMedia((uint)(*(int*)((byte*)storage + 56)), *((byte*)storage + 69)) == 0)
+				if (SolFSEngine.KSolDiskRemoveMedia((uint)(*(int*)((byte*)storage + 56)), *((byte*)storage + 69)) == 0)
 				{
-					result = (int)Module1.GetLastError();
+					result = (int)SolFSEngine.GetLastError();
 					if (result != 0)
 					{
-						return Module1.ConvertIOResult(result);
+						return SolFSEngine.ConvertIOResult(result);
 					}
 				}
-				if (Module1.KSolDiskDestroyStorage((uint)(*(int*)((byte*)storage + 56))) == 0)
+				if (SolFSEngine.KSolDiskDestroyStorage((uint)(*(int*)((byte*)storage + 56))) == 0)
 				{
-					result = (int)Module1.GetLastError();
+					result = (int)SolFSEngine.GetLastError();
 				}
 			}
 			if (result == 0)
 			{
-				Module1.FreeStorage((void*)storage, true);
+				SolFSEngine.FreeStorage((void*)storage, true);
 			}
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageGetEncryption(void* StorageHandle, uint* Encryption)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -546,26 +546,26 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolFSGetEncryption(*(int*)((byte*)storage + 64), Encryption) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolFSGetEncryption(*(int*)((byte*)storage + 64), Encryption) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageSetPassword(void* StorageHandle, char* Password, uint PasswordLen)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -578,28 +578,28 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
+		result = SolFSEngine.ConvertIOResult(error);
 		// The password length is given in bytes and is halved into a count of UTF-16 characters.
 		// For example, 16 bytes becomes 8 characters.
-		if (result == 0 && Module1.KSolFSSetPassword(*(int*)((byte*)storage + 64), Password, PasswordLen >> 1) == 0)
+		if (result == 0 && SolFSEngine.KSolFSSetPassword(*(int*)((byte*)storage + 64), Password, PasswordLen >> 1) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageSetEncryption(void* StorageHandle, uint Encryption, char* OldPassword, uint OldPasswordLen, char* NewPassword, uint NewPasswordLen)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -612,14 +612,14 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
+		result = SolFSEngine.ConvertIOResult(error);
 		// Both password lengths are converted from bytes to characters, as in StorageSetPassword.
 		// The last two driver arguments are always zero.
-		if (result == 0 && Module1.KSolFSSetEncryption(*(int*)((byte*)storage + 64), Encryption, OldPassword, OldPasswordLen >> 1, NewPassword, NewPasswordLen >> 1, 0, 0) == 0)
+		if (result == 0 && SolFSEngine.KSolFSSetEncryption(*(int*)((byte*)storage + 64), Encryption, OldPassword, OldPasswordLen >> 1, NewPassword, NewPasswordLen >> 1, 0, 0) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	/// <summary>
@@ -627,21 +627,21 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int StorageIsMediaChanged(void* StorageHandle, bool* Changed)
 	{
-		return Module1.ConvertIOResult(120);
+		return SolFSEngine.ConvertIOResult(120);
 	}
 
 	internal static unsafe int StorageIsReadOnly(void* StorageHandle, bool* ReadOnly)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -654,26 +654,26 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
+		result = SolFSEngine.ConvertIOResult(error);
 		if (result == 0)
 		{
 			*(byte*)ReadOnly = *((byte*)storage + 70);
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageGetMaxPageCount(void* StorageHandle, uint* PagesCount)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -686,26 +686,26 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolFSGetMaxPageCount(*(int*)((byte*)storage + 64), PagesCount) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolFSGetMaxPageCount(*(int*)((byte*)storage + 64), PagesCount) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageSetMaxPageCount(void* StorageHandle, uint PagesCount)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -718,26 +718,26 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolFSSetMaxPageCount(*(int*)((byte*)storage + 64), PagesCount) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolFSSetMaxPageCount(*(int*)((byte*)storage + 64), PagesCount) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageSetLogo(void* StorageHandle, char* Logo)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -750,12 +750,12 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolFSSetVolumeLabel(*(int*)((byte*)storage + 64), Logo) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolFSSetVolumeLabel(*(int*)((byte*)storage + 64), Logo) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageGetCaseSensitive(void* StorageHandle, bool* Value)
@@ -809,81 +809,81 @@ internal partial class Module1
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle != 1399604851)
 			{
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
+		result = SolFSEngine.ConvertIOResult(error);
 		if (result == 0)
 		{
 			*(byte*)Value = *((byte*)storage + 71);
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageSetUseTransactions(void* StorageHandle, [MarshalAs(UnmanagedType.U1)] bool Value)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle != 1399604851)
 			{
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
+		result = SolFSEngine.ConvertIOResult(error);
 		// The transactions flag at offset 71 is changed only while the byte at offset 68 is zero.
 		// Otherwise the request is silently ignored but still reports success.
 		if (result == 0 && *((byte*)storage + 68) == 0)
 		{
 			*(bool*)((byte*)storage + 71) = Value;
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageGetUseAccessTime(void* StorageHandle, bool* Value)
 	{
-		return Module1.ConvertIOResult(120);
+		return SolFSEngine.ConvertIOResult(120);
 	}
 
 	internal static unsafe int StorageSetUseAccessTime(void* StorageHandle, [MarshalAs(UnmanagedType.U1)] bool Value)
 	{
-		return Module1.ConvertIOResult(120);
+		return SolFSEngine.ConvertIOResult(120);
 	}
 
 	internal static unsafe int StorageOnIdle(void* StorageHandle)
 	{
-		return Module1.ConvertIOResult(120);
+		return SolFSEngine.ConvertIOResult(120);
 	}
 
 	internal static unsafe int StorageGetLastAccessTime(void* StorageHandle, double* Time)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -896,26 +896,26 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolFSGetLastAccessTime(*(int*)((byte*)storage + 64), Time) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolFSGetLastAccessTime(*(int*)((byte*)storage + 64), Time) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageGetLastWriteTime(void* StorageHandle, double* Time)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -928,26 +928,26 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolFSGetLastWriteTime(*(int*)((byte*)storage + 64), Time) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolFSGetLastWriteTime(*(int*)((byte*)storage + 64), Time) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageGetAutoCompact(void* StorageHandle, uint* Percent)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -960,26 +960,26 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolFSGetAutoCompact(*(int*)((byte*)storage + 64), Percent) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolFSGetAutoCompact(*(int*)((byte*)storage + 64), Percent) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageSetAutoCompact(void* StorageHandle, uint Percent)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -992,12 +992,12 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolFSSetAutoCompact(*(int*)((byte*)storage + 64), Percent) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolFSSetAutoCompact(*(int*)((byte*)storage + 64), Percent) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	/// <summary>
@@ -1011,31 +1011,31 @@ internal partial class Module1
 
 	internal static unsafe int StorageSetBuffering(void* StorageHandle, uint PagesPerCluster)
 	{
-		return Module1.ConvertIOResult(120);
+		return SolFSEngine.ConvertIOResult(120);
 	}
 
 	internal static unsafe int StorageGetMaxTransactionSize(void* Storage, uint* Pages)
 	{
-		return Module1.ConvertIOResult(120);
+		return SolFSEngine.ConvertIOResult(120);
 	}
 
 	internal static unsafe int StorageSetMaxTransactionSize(void* Storage, uint Pages)
 	{
-		return Module1.ConvertIOResult(120);
+		return SolFSEngine.ConvertIOResult(120);
 	}
 
 	internal static unsafe int StorageLink(void* StorageHandle, char* LinkName, char* DestinationName)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -1048,33 +1048,33 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
+		result = SolFSEngine.ConvertIOResult(error);
 		// A driver failure is reported through GetLastError, as in StorageGetLinkDestinationEx
 		// and StorageResolveLink below.
-		if (result == 0 && Module1.KSolFSCreateLink(*(int*)((byte*)storage + 64), LinkName, DestinationName) == 0)
+		if (result == 0 && SolFSEngine.KSolFSCreateLink(*(int*)((byte*)storage + 64), LinkName, DestinationName) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageGetLinkDestination(void* StorageHandle, char* LinkName, char** DestinationName)
 	{
-		return Module1.ConvertIOResult(120);
+		return SolFSEngine.ConvertIOResult(120);
 	}
 
 	internal static unsafe int StorageGetLinkDestinationEx(void* StorageHandle, char* LinkName, char* DestinationBuffer, uint* DestinationBufferSize)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -1087,26 +1087,26 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolFSGetLinkDestination(*(int*)((byte*)storage + 64), LinkName, DestinationBuffer, DestinationBufferSize) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolFSGetLinkDestination(*(int*)((byte*)storage + 64), LinkName, DestinationBuffer, DestinationBufferSize) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageResolveLink(void* StorageHandle, char* LinkName, char* DestinationBuffer, uint* DestinationBufferSize)
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle == 1399604851)
 			{
 				if (*((byte*)StorageHandle + 68) == 0)
@@ -1119,17 +1119,17 @@ internal partial class Module1
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolFSResolveLink(*(int*)((byte*)storage + 64), LinkName, DestinationBuffer, DestinationBufferSize) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolFSResolveLink(*(int*)((byte*)storage + 64), LinkName, DestinationBuffer, DestinationBufferSize) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
-	internal static unsafe int StorageFindFirst(void* StorageHandle, Module1.StorageSearchStruct* Search, char* Mask, uint Attributes)
+	internal static unsafe int StorageFindFirst(void* StorageHandle, SolFSEngine.StorageSearchStruct* Search, char* Mask, uint Attributes)
 	{
-		return Module1.ConvertIOResult(Module1.StorageFindFirstEx(StorageHandle, Search, Mask, Attributes, 0U));
+		return SolFSEngine.ConvertIOResult(SolFSEngine.StorageFindFirstEx(StorageHandle, Search, Mask, Attributes, 0U));
 	}
 
 	/// <summary>
@@ -1137,42 +1137,42 @@ internal partial class Module1
 	/// it points to. Each pointer is zeroed after it is freed, so a second close does nothing. The
 	/// result is always success.
 	/// </summary>
-	internal static unsafe int StorageFindClose(void* StorageHandle, Module1.StorageSearchStruct* Search)
+	internal static unsafe int StorageFindClose(void* StorageHandle, SolFSEngine.StorageSearchStruct* Search)
 	{
 		uint firstBuffer = (uint)(*(int*)((byte*)Search + 4));
 		if (firstBuffer != 0U)
 		{
-			Module1.free((void*)firstBuffer);
+			SolFSEngine.free((void*)firstBuffer);
 			*(int*)((byte*)Search + 4) = 0;
 		}
 		uint secondBuffer = (uint)(*(int*)((byte*)Search + 8));
 		if (secondBuffer != 0U)
 		{
-			Module1.free((void*)secondBuffer);
+			SolFSEngine.free((void*)secondBuffer);
 			*(int*)((byte*)Search + 8) = 0;
 		}
-		Module1.KStorageSearchStruct* searchData = (Module1.KStorageSearchStruct*)(*(int*)Search);
+		SolFSEngine.KStorageSearchStruct* searchData = (SolFSEngine.KStorageSearchStruct*)(*(int*)Search);
 		if (searchData != null)
 		{
 			// The find handle is closed and set to -1 before the search data is freed, so that it
 			// cannot be closed twice.
-			Module1.SafeFindClose(*(int*)((byte*)searchData + 16));
+			SolFSEngine.SafeFindClose(*(int*)((byte*)searchData + 16));
 			*(int*)((byte*)searchData + 16) = -1;
 			uint maskBuffer = (uint)(*(int*)((byte*)searchData + 8));
 			if (maskBuffer != 0U)
 			{
-				Module1.free((void*)maskBuffer);
+				SolFSEngine.free((void*)maskBuffer);
 				*(int*)((byte*)searchData + 8) = 0;
 			}
-			Module1.free((void*)searchData);
+			SolFSEngine.free((void*)searchData);
 		}
 		*(int*)Search = 0;
-		return Module1.ConvertIOResult(0);
+		return SolFSEngine.ConvertIOResult(0);
 	}
 
 	internal static unsafe int StorageRemoveChangeNotification(void* StorageHandle, void* ChangeNotification)
 	{
-		return Module1.ConvertIOResult(120);
+		return SolFSEngine.ConvertIOResult(120);
 	}
 
 	/// <summary>
@@ -1182,52 +1182,52 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int StorageCreateFileCompressed(void* StorageHandle, char* FileName, [MarshalAs(UnmanagedType.U1)] bool ReadEnabled, [MarshalAs(UnmanagedType.U1)] bool WriteEnabled, [MarshalAs(UnmanagedType.U1)] bool ShareDenyRead, [MarshalAs(UnmanagedType.U1)] bool ShareDenyWrite, uint Encryption, char* Password, uint PasswordLen, uint Compression, uint CompressionLevel, uint PagesPerCluster, void** File, [MarshalAs(UnmanagedType.U1)] bool OpenExisting, [MarshalAs(UnmanagedType.U1)] bool TruncateExisting)
 	{
-		int result = Module1.StorageCreateFile(StorageHandle, FileName, ReadEnabled, WriteEnabled, ShareDenyRead, ShareDenyWrite, Encryption, Password, PasswordLen, File, OpenExisting, TruncateExisting);
-		if (result == 0 && Module1.KSolFSSetFileCompression(*(int*)File, Compression, CompressionLevel, PagesPerCluster, Password, PasswordLen >> 1) == 0)
+		int result = SolFSEngine.StorageCreateFile(StorageHandle, FileName, ReadEnabled, WriteEnabled, ShareDenyRead, ShareDenyWrite, Encryption, Password, PasswordLen, File, OpenExisting, TruncateExisting);
+		if (result == 0 && SolFSEngine.KSolFSSetFileCompression(*(int*)File, Compression, CompressionLevel, PagesPerCluster, Password, PasswordLen >> 1) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 			void* handle = (void*)(*(int*)File);
 			int closeResult = 0;
-			if (Module1.CloseHandle(handle) == 0)
+			if (SolFSEngine.CloseHandle(handle) == 0)
 			{
-				closeResult = (int)Module1.GetLastError();
+				closeResult = (int)SolFSEngine.GetLastError();
 			}
 			// The converted close result is discarded, so a failure while closing does not replace
 			// the compression error.
-			Module1.ConvertIOResult(closeResult);
+			SolFSEngine.ConvertIOResult(closeResult);
 			*(int*)File = 0;
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageCloseFile(void* File)
 	{
 		int result = 0;
-		if (Module1.CloseHandle(File) == 0)
+		if (SolFSEngine.CloseHandle(File) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageFlushFile(void* File)
 	{
 		int result = 0;
-		if (Module1.FlushFileBuffers(File) == 0)
+		if (SolFSEngine.FlushFileBuffers(File) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageFlushFileEx(void* File, uint Flags)
 	{
 		int result = 0;
-		if (Module1.FlushFileBuffers(File) == 0)
+		if (SolFSEngine.FlushFileBuffers(File) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageGetFileSize(void* File, uint* FileSize)
@@ -1235,38 +1235,38 @@ internal partial class Module1
 		int result = 0;
 		// Passing 0 for the high part limits the size to 32 bits. uint.MaxValue marks an error,
 		// and the value is written to the output before that check.
-		uint size = Module1.GetFileSize(File, 0);
+		uint size = SolFSEngine.GetFileSize(File, 0);
 		*(int*)FileSize = (int)size;
 		if (size == uint.MaxValue)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageSetEndOfFile(void* File)
 	{
 		int result = 0;
-		if (Module1.SetEndOfFile(File) == 0)
+		if (SolFSEngine.SetEndOfFile(File) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageGetFileDataSizeLong(void* File, ulong* FileDataSize)
 	{
-		return Module1.StorageGetFileSizeLong(File, FileDataSize);
+		return SolFSEngine.StorageGetFileSizeLong(File, FileDataSize);
 	}
 
 	internal static unsafe int StorageSetFileDataSizeLong(void* File, ulong FileDataSize)
 	{
-		return Module1.StorageSetFileSizeLong(File, FileDataSize);
+		return SolFSEngine.StorageSetFileSizeLong(File, FileDataSize);
 	}
 
 	internal static unsafe int StorageSetFileEndLong(void* File, ulong FileSize)
 	{
-		return Module1.StorageSetFileSizeLong(File, FileSize);
+		return SolFSEngine.StorageSetFileSizeLong(File, FileSize);
 	}
 
 	internal static unsafe int StorageSeekFile(void* File, int Offset, ushort Origin, uint* Position)
@@ -1294,24 +1294,24 @@ internal partial class Module1
 		}
 		// Only a 32-bit offset is used. A returned position of uint.MaxValue is treated as an
 		// error even if GetLastError then reports zero.
-		uint newPosition = Module1.SetFilePointer(File, Offset, 0, moveMethod);
+		uint newPosition = SolFSEngine.SetFilePointer(File, Offset, 0, moveMethod);
 		*(int*)Position = (int)newPosition;
 		if (newPosition == uint.MaxValue)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageTellFile(void* File, uint* Position)
 	{
 		// Telling the position is a seek of zero from the current position.
-		return Module1.ConvertIOResult(Module1.StorageSeekFile(File, 0, 1, Position));
+		return SolFSEngine.ConvertIOResult(SolFSEngine.StorageSeekFile(File, 0, 1, Position));
 	}
 
 	internal static unsafe int StorageTellFileLong(void* File, ulong* Position)
 	{
-		return Module1.ConvertIOResult(Module1.StorageSeekFileLong(File, 0L, 1, Position));
+		return SolFSEngine.ConvertIOResult(SolFSEngine.StorageSeekFileLong(File, 0L, 1, Position));
 	}
 
 	internal static unsafe int StorageReadFile(void* File, void* Buffer, int BufferSize, uint* Read)
@@ -1319,21 +1319,21 @@ internal partial class Module1
 		int result = 0;
 		// BufferSize is cast to uint, so a negative size becomes a very large byte count.
 		// StorageWriteFile does the same.
-		if (Module1.ReadFile(File, Buffer, (uint)BufferSize, Read, 0) == 0)
+		if (SolFSEngine.ReadFile(File, Buffer, (uint)BufferSize, Read, 0) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	internal static unsafe int StorageWriteFile(void* File, void* Buffer, int BufferSize, uint* Written)
 	{
 		int result = 0;
-		if (Module1.WriteFile(File, Buffer, (uint)BufferSize, Written, 0) == 0)
+		if (SolFSEngine.WriteFile(File, Buffer, (uint)BufferSize, Written, 0) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 
 	/// <summary>
@@ -1343,24 +1343,24 @@ internal partial class Module1
 	{
 		int error = 0;
 		int result;
-		Module1.KStorageStruct* storage = null;
+		SolFSEngine.KStorageStruct* storage = null;
 		if (StorageHandle == null)
 		{
 			error = 87;
 		}
 		else
 		{
-			storage = (Module1.KStorageStruct*)StorageHandle;
+			storage = (SolFSEngine.KStorageStruct*)StorageHandle;
 			if (*(int*)StorageHandle != 1399604851)
 			{
 				error = 87;
 			}
 		}
-		result = Module1.ConvertIOResult(error);
-		if (result == 0 && Module1.KSolFSAddTagName(*(int*)((byte*)storage + 64), TagID, TagValueType, TagName) == 0)
+		result = SolFSEngine.ConvertIOResult(error);
+		if (result == 0 && SolFSEngine.KSolFSAddTagName(*(int*)((byte*)storage + 64), TagID, TagValueType, TagName) == 0)
 		{
-			result = (int)Module1.GetLastError();
+			result = (int)SolFSEngine.GetLastError();
 		}
-		return Module1.ConvertIOResult(result);
+		return SolFSEngine.ConvertIOResult(result);
 	}
 }

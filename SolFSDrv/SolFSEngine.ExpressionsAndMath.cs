@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 
-internal unsafe partial class Module1
+internal unsafe partial class SolFSEngine
 {
     private const char EscapedCharMarker = '\uFFFF';
 
