@@ -8,26 +8,24 @@ namespace Solfs_Installer
     {
         static void Main(string[] args)
         {
-            int NrOfArgs = args.Length;
-
             // Exactly three arguments are required: mode, the value passed as the product name,
             // and the directory holding solfs.cab.
-            if (NrOfArgs == 3)
+            if (args.Length == 3)
             {
-                uint install_result;
+                uint result;
                 
 
-                if (args[0].ToString() == "install")
+                if (args[0] == "install")
                 {
-                    install_result = Install_Drivers(args[1], args[2]);
+                    result = Install_Drivers(args[1], args[2]);
 
-                    if (install_result != 0)
+                    if (result != 0)
                     {
                         
                         // 33 is the value Install_Drivers returns from its catch, so 102 means the
                         // install threw and 101 means it finished but reported a needed restart. A
                         // nonzero reboot flag equal to 33 would also land here.
-                        if (install_result == 33)
+                        if (result == 33)
                         {
                             Environment.Exit(102);
                         }
@@ -41,15 +39,15 @@ namespace Solfs_Installer
                         Environment.Exit(100);                            
                     }
                 }
-                else if (args[0].ToString() == "uninstall")
+                else if (args[0] == "uninstall")
                 {
-                    install_result = UnInstall_Drivers(args[1], args[2]);
+                    result = UnInstall_Drivers(args[1], args[2]);
 
-                    if (install_result != 0)
+                    if (result != 0)
                     {
                         // 34 is the uninstall failure value from UnInstall_Drivers, mapped to 108.
                         // Any other nonzero value is the restart flag, mapped to 109.
-                        if (install_result == 34)
+                        if (result == 34)
                         {
                             Environment.Exit(108);
                         }
@@ -84,19 +82,18 @@ namespace Solfs_Installer
             {
                 Console.WriteLine("Install Arguments: " + AppName + " -- " + Install_Dir);
 
-                string Inf_Path = AppName;
                 uint pRebootNeeded = 0;
 
                 // Both the cab and the solfs_drivers path are built by appending to Install_Dir,
                 // so a trailing backslash gives a doubled separator.
-                SolFSStorage.Install(Install_Dir + "\\solfs.cab", Inf_Path, Install_Dir + "\\solfs_drivers", false, 6, out pRebootNeeded);
+                SolFSStorage.Install(Install_Dir + "\\solfs.cab", AppName, Install_Dir + "\\solfs_drivers", false, SolFSStorage.SOLFS_MODULE_DISK_DRIVER | SolFSStorage.SOLFS_MODULE_FS_DRIVER, out pRebootNeeded);
 
                 if (pRebootNeeded != 0)
                 {
                     Console.WriteLine("System restart is required before you can mount SolFS storages");
                 }
 
-                SolFSStorage.Initialize(Inf_Path);
+                SolFSStorage.Initialize(AppName);
 
 
                 // Returns 0 on a clean install, or the nonzero reboot flag, which Main treats as a
@@ -118,10 +115,9 @@ namespace Solfs_Installer
             {
                 Console.WriteLine("Uninstall Arguments: " + AppName + " -- " + Install_Dir);
 
-                string Inf_Path = AppName;
                 uint pRebootNeeded = 0;
 
-                SolFSStorage.Uninstall(Install_Dir + "\\solfs.cab", Inf_Path, Install_Dir + "\\solfs_drivers", out pRebootNeeded);
+                SolFSStorage.Uninstall(Install_Dir + "\\solfs.cab", AppName, Install_Dir + "\\solfs_drivers", out pRebootNeeded);
 
                 if (pRebootNeeded != 0)
                 {
