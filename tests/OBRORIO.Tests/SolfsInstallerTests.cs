@@ -15,7 +15,7 @@ namespace OBRORIO.Tests
         {
             var config = AppContext.BaseDirectory.Contains("/Release/") ? "Release" : "Debug";
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-            start.ArgumentList.Add(Path.Combine(ApiServer.Root, "009_SolfsInstaller/bin", config, "net10.0/Solfs_Installer.dll"));
+            start.ArgumentList.Add(Path.Combine(ApiServer.Root, "Solfs_Installer/bin", config, "net10.0/Solfs_Installer.dll"));
             foreach (var a in args) start.ArgumentList.Add(a);
             start.Environment["SOLFS_REGISTRY"] = Path.Combine(_dir, "registry");
             using var process = Process.Start(start);
