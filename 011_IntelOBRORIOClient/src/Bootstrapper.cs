@@ -36,7 +36,7 @@ namespace Intel.OBRORIO.Client
 
             // A view's Type or its full name with an optional query navigates the main region.
             ApplicationCommands.NavigateCommand.RegisterCommand(new DelegateCommand<object>(target =>
-                regions.RequestNavigate(RegionNames.Main, target is Type ? ((Type)target).FullName : (string)target)));
+                regions.RequestNavigate(RegionNames.Main, target is Type type ? type.FullName : (string)target)));
             container.RegisterTypeForNavigation<EULAView>();
 
             new ServicesModule(container, events).Initialize();
